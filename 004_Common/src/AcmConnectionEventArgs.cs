@@ -1,0 +1,11 @@
+using System;
+
+namespace Common
+{
+  /// <summary>
+  /// Argument of the AcmConnectionEventHandler delegate declared in Enum.cs; it carries no data of its own.
+  /// </summary>
+  public class AcmConnectionEventArgs : EventArgs
+  {
+  }
+}
