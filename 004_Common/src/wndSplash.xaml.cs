@@ -1,220 +1,343 @@
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
+using Common;
+using System.ComponentModel;
 
 namespace Common
 {
-    public partial class wndSelectSqlServer : WindowWk
+    /// <summary>
+    /// Interaction logic for wndSplash.xaml
+    /// </summary>
+    public partial class wndSplash : Window, IDisposable
     {
-        private List<string> dataBases;
+        string splashText = string.Empty;
+        string statusText = string.Empty;
+        bool loaded = false;
+        RotateLabel RotateLabel;
 
-        /// <summary>
-        /// The authentication list must be filled in this order, because WindowsAuthentication
-        /// reads index 0 as Windows sign-in and index 1 as SQL Server sign-in.
-        /// </summary>
-        public wndSelectSqlServer()
+        #region Konstruktor
+        public wndSplash()
         {
             try
             {
                 InitializeComponent();
-                Title = Res.Verbindung_mit_SQL_Server_herstellen;
-                cbbAuthentication.Items.Add(Res.Windows_Authentifizierung);
-                // Selecting index 0 raises SelectionChanged, which disables the user name and
-                // password boxes. The selection is set again after both items are added.
-                cbbAuthentication.SelectedIndex = 0;
-                cbbAuthentication.Items.Add(Res.SQL_Server_Authentifizierung);
-                Window lWindow = Window.GetWindow(lblPassword);
-                // The default server is the named instance on this computer.
-                cbbServerName.Text = UP.SystemInformationComputerName + @"\SYMELIA";
-                cbbAuthentication.SelectedIndex = 0;
+                // RotateLabel drives the animation in lblAnimate and is disposed together with
+                // this window.
+                this.RotateLabel = new RotateLabel(lblAnimate);
+                tbkStatus.Text = string.Empty;
             }
-            catch (Exception ex)
+            catch (Exception exp)
             {
-                // If setup fails, the error is reported, the window is closed and the exception is
-                // passed on to the caller.
-                UP.ExceptionHandler(ex);
-                Close();
-                throw ex;
+                UP.ExceptionHandler(exp);
+                this.Close();
+                throw exp;
             }
         }
 
-        public String WindowTitle
+        public wndSplash(string aSplashText) : this()
         {
-            get
-            {
-                return Title;
-            }
-            set
-            {
-                // A null title falls back to the application product name.
-                if (value == null)
-                    Title = UP.ApplicationProductName;
-                else
-                    Title = value;
-            }
+            SplashText = aSplashText;
         }
 
-        public string ServerName
+        public void Dispose()
         {
-            get
-            {
-                return cbbServerName.Text;
-            }
-            set
-            {
-                cbbServerName.Text = value;
+            this.RotateLabel.Dispose();
+            Close();
+        }
+        #endregion
+
+        #region public properties
+        public string SplashText
+        {
+            get { return splashText; }
+            set 
+            { 
+                splashText = value;
+                tbkInfo.Text = splashText;
             }
         }
+        #endregion
 
-        public bool WindowsAuthentication
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            get
+            imgFirm.Source = UP.FirmIcon;
+            loaded = true;
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            loaded = false;
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+        }
+
+        public void ShowAndUpdate()
+        {
+            Show();
+            this.Update();
+        }
+
+        /// <summary>
+        /// Ignored until the window has loaded and after closing has started. A null text keeps the
+        /// previous status; an empty status collapses the status line.
+        /// </summary>
+        public void Animate(string aStatusText)
+        {
+            if (loaded)
             {
-                return cbbAuthentication.SelectedIndex == 0;
-            }
-            set
-            {
-                if (value)
+                if (aStatusText != null)
                 {
-                    cbbAuthentication.SelectedIndex = 0;
+                    statusText = aStatusText;
+                }
+                if (statusText == string.Empty)
+                {
+                    tbkStatus.SetCollapsed();
                 }
                 else
                 {
-                    cbbAuthentication.SelectedIndex = 1;
+                    tbkStatus.Text = statusText;
+                    tbkStatus.SetVisible();
+                }
+                RotateLabel.Animate(0);
+                this.Update();
+            }
+        }
+
+        public void Animate()
+        {
+            Animate(null);
+        }
+
+        public void AnimateNotUntil(int aMilliSekunden)
+        {
+            RotateLabel.Animate(aMilliSekunden);
+        }
+
+        #region Standard wndSplash
+
+        /// <summary>
+        /// At most one standard splash exists at a time; showing it twice or closing it when absent
+        /// is reported as a programming error.
+        /// </summary>
+        static wndSplash stdWndSplash = null;
+
+        public static bool IsStdWndSplash
+        {
+            get
+            {
+                return ((stdWndSplash != null) && !stdWndSplash.IsDisposed());
+            }
+        }
+
+        public static void StdWndSplashShow()
+        {
+            try
+            {
+                if (stdWndSplash != null)
+                {
+                    throw new ProgrammersException("StdWndSplash existiert schon.");
+                }
+                else
+                {
+                    stdWndSplash = new wndSplash();
+                    if (stdWndSplash != null)
+                    {
+                        stdWndSplash.Title = "ujhfrgioeljidcfgh9dfeg";
+                        stdWndSplash.SplashText = string.Format(Res._x_x_wird_geladen_, UP.ApplicationProductName, UP.GetApplicationAssemblyVersionToString3());
+                        stdWndSplash.ShowAndUpdate();
+                    }
                 }
             }
-        }
-
-        public string UserName
-        {
-            get
+            catch (Exception exp)
             {
-                return tbxUserName.Text;
-            }
-            set
-            {
-                tbxUserName.Text = value;
+                UP.ExceptionHandler(exp);
             }
         }
 
-        public string Password
+        public static void StdWndSplashClose()
         {
-            get
+            try
             {
-                return tbxPassword.Text;
+                if (stdWndSplash == null)
+                {
+                    throw new ProgrammersException("StdWndSplash existiert nicht mehr.");
+                }
+                else
+                {
+                    stdWndSplash.Close();
+                    stdWndSplash = null;
+                }
             }
-            set
+            catch (Exception exp)
             {
-                tbxPassword.Text = value;
+                UP.ExceptionHandler(exp);
             }
         }
 
         /// <summary>
-        /// This is null until OK has been clicked. After that it holds whatever the last server
-        /// check returned.
+        /// Returns the status text in place before this call so the caller can restore it; returns
+        /// an empty string on failure.
         /// </summary>
-        public List<string> Databases
+        public static string StdWndSplashAnimate(string aStatusText)
         {
-            get
-            {
-                return dataBases;
-            }
-        }
-
-        #region EventHander
-        private void wndSelectSqlServer_Loaded(object sender, RoutedEventArgs e)
-        {
-            // Splash windows are hidden while this dialog is shown so they cannot cover it.
-            wndSplash.AllWndSplashVisible(false);
-        }
-
-        private void wndSelectSqlServer_Closed(object sender, EventArgs e)
-        {
-            // The splash windows are shown again only if this window was loaded. A window closed
-            // from the constructor never hid them.
-            if (IsLoaded)
-            {
-                wndSplash.AllWndSplashVisible(true);
-            }
-        }
-
-        private void btnSqlServerSearch_Click(object sender, RoutedEventArgs e)
-        {
-            Cursor = Cursors.Wait;
             try
             {
-                List<string> lSqlInstances = Sql.GetSqlServerInstances("SYMELIA");
-                cbbServerName.Items.Clear();
-
-                if (lSqlInstances.Count > 0)
+                if (stdWndSplash == null)
                 {
-                    foreach (String lInstance in lSqlInstances)
-                    {    
-                        cbbServerName.Items.Add(lInstance);
-                    }
-                    // Selects the last instance found. If nothing is found, the server name is
-                    // cleared.
-                    cbbServerName.SelectedIndex = (cbbServerName.Items.Count - 1);
+                    throw new ProgrammersException("StdWndSplash existiert nicht.");
                 }
                 else
                 {
-                    cbbServerName.Text = string.Empty;
+                    string oldStatus = stdWndSplash.statusText;
+                    stdWndSplash.Animate(aStatusText);
+                    return oldStatus;
                 }
             }
-            finally
+            catch (Exception exp)
             {
-                // Runs in finally so the wait cursor is reset even if the search throws.
-                Cursor = null;
+                UP.ExceptionHandler(exp);
+                return string.Empty;
             }
         }
 
-		private void btnOK_Click(object sender, RoutedEventArgs e)
-		{
-			Cursor = Cursors.Wait;
-			try
-			{
-                String lErrorMsg;
-				if (WindowsAuthentication)
-				{
-					
-					if (Sql.ServerExists(ServerName, out dataBases, out lErrorMsg))
-					{
-						// The dialog closes only when the server check succeeds. Otherwise it
-						// stays open and shows the error.
-						DialogResult = true;
-					}
-					else
-					{
-                        MsgBox(lErrorMsg, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
-					}
-				}
-				else
-				{
-					if (Sql.ServerExists(ServerName, UserName, Password, out dataBases, out lErrorMsg))
-					{
-						DialogResult = true;
-					}
-					else
-					{
-						MsgBox(lErrorMsg, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
-					}
-				}
-			}
-			finally
-			{
-				Cursor = null;
-			}
-		}
-
-        private void cbbAuthentication_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        public static void StdWndSplashAnimate()
         {
-            // The credentials are used only for SQL Server sign-in, so they are disabled for
-            // Windows sign-in.
-            tbxUserName.IsEnabled = !WindowsAuthentication;
-            tbxPassword.IsEnabled = !WindowsAuthentication;
+            StdWndSplashAnimate(null);
         }
+
+        public static void StdWndSplashAnimateIfExists()
+        {
+            if (IsStdWndSplash)
+                StdWndSplashAnimate();
+        }
+
+        public static void StdWndSplashAnimateNotUntil(int aMilliSekunden)
+        {
+            {
+                try
+                {
+                    if (stdWndSplash == null)
+                    {
+                        throw new ProgrammersException("StdWndSplash existiert nicht.");
+                    }
+                    else
+                    {
+                        stdWndSplash.AnimateNotUntil(aMilliSekunden);
+                    }
+                }
+                catch (Exception exp)
+                {
+                    UP.ExceptionHandler(exp);
+                }
+            }
+        }
+        #endregion
+
+
+
+
+
+        #region WndSplash ausblenden
+
+        /// <summary>
+        /// Counts nested hide requests; splash windows reappear only when every hide has been
+        /// matched by a show. Example: two hides followed by one show leave them hidden.
+        /// </summary>
+        private static int hideCount = 0;
+
+        private static void AllWndSplashVisibleMainThread(bool aVisible)
+        {
+            try
+            {
+                if (aVisible)
+                {
+                    if (hideCount <= 0)
+                    {
+                        throw new ProgrammersException("hideCount<=0");
+                    }
+                    else if (--hideCount == 0)
+                    {
+                        foreach (object o in Application.Current.Windows)
+                        {
+                            Window w = (Window)o;
+                            if (w is wndSplash)
+                            {
+                                ((wndSplash)w).ShowAndUpdate();
+                            }
+                        }// of foreach
+                    }
+                }
+                else
+                {
+                    foreach (object o in Application.Current.Windows)
+                    {
+                        Window w = (Window)o;
+                        if (w is wndSplash)
+                        {
+                            w.Hide();
+                        }
+                    }// of foreach
+                    hideCount++;
+                }
+            }
+            catch (Exception exp)
+            {
+                UP.ExceptionHandler(exp);
+            }
+        }
+
+        /// <summary>
+        /// Fenster vom Typ wndSplash ausblenden
+        ///  / wieder einblenden
+        /// </summary>
+        /// <param name="aVisible"></param>
+        public static void AllWndSplashVisible(bool aVisible)
+        {
+            // Runs directly on the main thread; from other threads it is marshalled synchronously
+            // via the dispatcher, because WPF windows may only be touched on their own thread.
+            if (UP.IsMainThread == true)        // Aufruf im MainThread
+            {
+                AllWndSplashVisibleMainThread(aVisible);
+            }
+            if (UP.IsMainThread == false)
+            {
+                Application.Current.Dispatcher.Invoke(
+                    new Action<bool>(AllWndSplashVisibleMainThread), aVisible);
+            }
+        }
+        #endregion
+
+        #region Wartehinweis
+        /// <summary>
+        /// Example: added text "Saving" yields "Saving", two new lines, then the please-wait text.
+        /// A failure while setting the owner is ignored, and the window is shown without one.
+        /// </summary>
+        public static wndSplash WndSplashPleaseWait(Window aOwner, string aAddedText)
+        {
+            wndSplash wndSplas = new wndSplash(
+                ((aAddedText == null) ? 
+                    string.Empty: 
+                    (aAddedText + UP.NewLine + UP.NewLine))
+                + Res.Bitte_warten_);
+            try 
+            {
+                wndSplas.Owner = aOwner; 
+            } 
+            catch 
+            { 
+            }
+            wndSplas.ShowAndUpdate();
+            return wndSplas;
+        }
+
+        public static wndSplash WndSplashPleaseWait(Window aOwner)
+        {
+            return WndSplashPleaseWait(aOwner, null);
+        }       
         #endregion
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace Common
 {
   /// <summary>
-  /// Interaktionslogik für wndinput.xaml
+  /// Interaktionslogik für wndInput.xaml
   /// </summary>
   public partial class wndInput : WindowWk
   {
@@ -112,9 +112,9 @@ namespace Common
     {
       // Width is capped at a percentage of the working area of the screen the window is on, e.g.
       // 1920 at 80 gives 1536.
-      MaxWidth = Screen.FromWindow(this).WorkingArea.Width / 100.0 * MaxWidthPercent;
+      MaxWidth = Screen_.FromWindow(this).WorkingArea.Width / 100.0 * MaxWidthPercent;
       // MaxHeight auch bezogen auf die heutigen Displays setz
-      tbxInput.MaxHeight = Screen.FromWindow(this).WorkingArea.Height * 0.8;
+      tbxInput.MaxHeight = Screen_.FromWindow(this).WorkingArea.Height * 0.8;
       wndSplash.AllWndSplashVisible(false);
       tbxInput.Focus();
     }
@@ -151,7 +151,7 @@ namespace Common
       {
         using (wndInput wndInput = new wndInput(aDescription, aWindowTitle, aDefault, aMaxWidthPercent))
         {
-          bool? DialogResult = UP.ShowDialog(wndInput, aOwner);
+          bool? DialogResult = wndInput.ShowDialog(aOwner);
           if (DialogResult == true)
           {
             // Always reads the text box, so in password mode the typed password is not what gets

@@ -1,0 +1,173 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Text;
+using Common;
+using Xunit;
+
+namespace Tests
+{
+  public class CrcTests
+  {
+    static readonly byte[] Check = Encoding.ASCII.GetBytes("123456789");
+
+    [Fact]
+    public void Crc32KnownAnswerAndAppend()
+    {
+      Assert.Equal(0xCBF43926u, CRC32.CRC(Check));
+      Assert.Equal(0xCBF43926u, CRC32.CRC(Encoding.ASCII.GetBytes("xx123456789"), 2, 9));
+
+      // A UDP frame: payload then the CRC32 of the bytes before it, low byte first.
+      byte[] frame = new byte[9 + 4];
+      Array.Copy(Check, frame, 9);
+      CRC32.Append(frame, 9);
+      Assert.Equal(new byte[] { 0x26, 0x39, 0xF4, 0xCB }, new[] { frame[9], frame[10], frame[11], frame[12] });
+    }
+
+    [Fact]
+    public void Crc16KnownAnswersAndAppend()
+    {
+      Assert.Equal((ushort)0x2189, CRC16.CCITT(Check));
+      Assert.Equal((ushort)0xBB3D, CRC16.IBM(Check));
+
+      byte[] frame = new byte[9 + 2];
+      Array.Copy(Check, frame, 9);
+      CRC16.AppendCCITT(frame, 9);
+      Assert.Equal(new byte[] { 0x89, 0x21 }, new[] { frame[9], frame[10] });
+    }
+  }
+
+  public class BytePackingTests
+  {
+    [Fact]
+    public void ShortUShortAndBoolArraysRoundTrip()
+    {
+      short[] shorts = { -2, 0x1234, short.MinValue };
+      byte[] bytes = new byte[1 + 6];
+      shorts.ToByteArray(0, 3, bytes, 1);
+      Assert.Equal(new byte[] { 0, 0xFE, 0xFF, 0x34, 0x12, 0x00, 0x80 }, bytes);
+      short[] shortsBack = new short[3];
+      shortsBack.FromByteArray(bytes, 1, 0, 3);
+      Assert.Equal(shorts, shortsBack);
+
+      ushort[] ushorts = { 0xFFFE, 0x0102 };
+      byte[] ubytes = new byte[4];
+      ushorts.ToByteArray(0, 2, ubytes, 0);
+      Assert.Equal(new byte[] { 0xFE, 0xFF, 0x02, 0x01 }, ubytes);
+      ushort[] ushortsBack = new ushort[2];
+      ushortsBack.FromByteArray(ubytes, 0, 0, 2);
+      Assert.Equal(ushorts, ushortsBack);
+
+      bool[] bools = { true, false, true };
+      byte[] bbytes = new byte[3];
+      bools.ToByteArray(0, 3, bbytes, 0);
+      Assert.Equal(new byte[] { 1, 0, 1 }, bbytes);
+      bool[] boolsBack = new bool[3];
+      boolsBack.FromByteArray(new byte[] { 7, 0, 0xFF }, 0, 0, 3);
+      Assert.Equal(bools, boolsBack);
+    }
+
+    [Fact]
+    public void NullableBoolKeepsThreeStates()
+    {
+      bool?[] values = { true, null, false };
+      byte[] bytes = new byte[3];
+      values.ToByteArray(0, 3, bytes, 0);
+      Assert.Equal(new byte[] { 1, 0xFF, 0 }, bytes);
+      bool?[] back = new bool?[3];
+      back.FromByteArray(bytes, 0, 0, 3);
+      Assert.Equal(values, back);
+    }
+  }
+
+  public class DataRowHelperTests
+  {
+    [Fact]
+    public void LenientReadsGiveTheDefault()
+    {
+      var table = new DataTable();
+      table.Columns.Add("Name", typeof(string));
+      table.Columns.Add("Zahl", typeof(int));
+      table.Columns.Add("Lang", typeof(long));
+      table.Columns.Add("X(3)", typeof(int));
+      DataRow row = table.Rows.Add("abc", 42, 7L, 9);
+      DataRow empty = table.Rows.Add(DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value);
+
+      Assert.Equal("abc", DataRowHelper.GetString(row, "Name"));
+      Assert.Equal(42, DataRowHelper.GetInt(row, "Zahl"));
+      Assert.Equal(9, DataRowHelper.GetIntIdx(row, "X", 3));
+      // no conversion: a long cell read as int gives the default
+      Assert.Equal(-1, DataRowHelper.GetInt(row, "Lang", -1));
+      // a missing column gives the default
+      Assert.Equal("def", DataRowHelper.GetString(row, "Fehlt", "def"));
+      Assert.Equal(Guid.Empty, DataRowHelper.GetGuid(row, "Fehlt"));
+      // DBNull gives the default
+      Assert.Equal("", DataRowHelper.GetString(empty, "Name"));
+      Assert.Equal(DateTime.MinValue, DataRowHelper.GetDateTime(empty, "Name"));
+      Assert.Equal(1.5f, DataRowHelper.GetSingle(empty, "Zahl", 1.5f));
+    }
+  }
+
+  public class BoolValueTests
+  {
+    [Fact]
+    public void AvailabilityAndBitRange()
+    {
+      bool available = false;
+      var value = new BoolValue(5, true, () => available);
+      Assert.True(value.Value);
+      Assert.Equal("Not Available", value.ToString());
+      available = true;
+      Assert.Equal("True", value.ToString());
+
+      Assert.Throws<ArgumentException>(() => new BoolValue(128, false));
+      Assert.Throws<ArgumentException>(() => new BoolValue(-1, false));
+    }
+
+    [Fact]
+    public void ArraySlotsByDefaultAndBit()
+    {
+      var array = new BoolValueArray();
+      var falseAt3 = new BoolValue(3, false);
+      var trueAt3 = new BoolValue(3, true);
+      Assert.True(array.Add(falseAt3));
+      Assert.True(array.Add(trueAt3));
+      Assert.Same(falseAt3, array.BoolValueF[3]);
+      Assert.Same(trueAt3, array.BoolValueT[3]);
+      Assert.True(array.Contains(trueAt3));
+      Assert.False(array.Contains(new BoolValue(4, true)));
+
+      var ex = Assert.Throws<ProgrammersException>(() => array.Add(new BoolValue(3, true)));
+      Assert.Contains("[3]", ex.Message);
+    }
+  }
+
+  public class IniFileTests
+  {
+    [Fact]
+    public void MissingReadsDefaultSaveCreatesRemoveResets()
+    {
+      string dir = Path.Combine(Path.GetTempPath(), "ini-" + Guid.NewGuid().ToString("N"));
+      string ini = Path.Combine(dir, "Settings.ini");
+
+      Assert.True(IniFile.GetSettingIniNoMsgBox("RenderModeSoftwareOnly", "Fenster", true, ini));
+      IniFile.SaveSettingIni("RenderModeSoftwareOnly", "Fenster", false, ini);
+      IniFile.SaveSettingIni("Culture", "Benutzer", "de-DE", ini);
+      Assert.False(IniFile.GetSettingIniNoMsgBox("RenderModeSoftwareOnly", "Fenster", true, ini));
+      Assert.Equal("de-DE", IniFile.GetSettingIniNoMsgBox("Culture", "Benutzer", "", ini));
+      // a key of another section is not found
+      Assert.Equal("x", IniFile.GetSettingIniNoMsgBox("Culture", "Fenster", "x", ini));
+
+      using (var file = new IniFile(ini))
+      {
+        file.SectionName = "WirelessHostedNetwork";
+        file.Write("SSID", "symelia WLAN A1");
+      }
+      Assert.Equal("symelia WLAN A1", IniFile.GetSettingIniNoMsgBox("SSID", "WirelessHostedNetwork", "", ini));
+
+      IniFile.RemoveSettingIni("Culture", "Benutzer", ini);
+      Assert.Equal("en", IniFile.GetSettingIniNoMsgBox("Culture", "Benutzer", "en", ini));
+      Directory.Delete(dir, true);
+    }
+  }
+}
