@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using Upat;
+using GARBELIOControls;
 using Common;
 
 namespace Upat5

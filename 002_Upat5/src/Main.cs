@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Upat;
 using Common;
 
 namespace Upat5
@@ -38,7 +37,7 @@ namespace Upat5
 
         public Single TimeDiffJeMessMs;
 
-        public Common.DisableEnableMenuItemDelegate DisableEnableMenuItem;
+        public DisableEnableMenuItemDelegate DisableEnableMenuItem;
 
         public Boolean Supervisor = true;
         public UInt32 um_WirelessHostedNetworkUWP;
@@ -68,7 +67,7 @@ namespace Upat5
             TimeDiffJeMessMs = 1000f / Upat5MessMaxMessJeSec;
             // WndProc compares incoming messages against this registered message id.
             um_WirelessHostedNetworkUWP = (uint)WinAPI.RegisterWindowMessage("um_WirelessHostedNetworkUWP");
-            Upat5 = new Upat5WLAN(Owner, "UPAT5 program", aWlanMode, LogMode.EventLog | LogMode.Debug, 2, 240, Upat5OnlineMaxMessJeSec, true);
+            Upat5 = new Upat5WLAN(Owner, "UPAT5 program", aWlanMode, LogMode.DbgView | LogMode.StdLogFile, 2, 240, Upat5OnlineMaxMessJeSec, true);
             Upat5.DSNewData += Upat5_DSNewData;
             Upat5.UnderVoltageLockoutInMinutes += upat5_UnderVoltageLockoutInMinutes;
             Upat5.OffCountDownInMinutes += upat5_OffCountDownInMinutes;
@@ -116,6 +115,8 @@ namespace Upat5
             }
             Upat5OnlineMaxMessJeSec = frequency <= 100 ? frequency : 50;
             Upat5MessMaxMessJeSec = Upat5OnlineMaxMessJeSec * (frequency / Upat5OnlineMaxMessJeSec);
+            // The device object derives the online/recording ratio from the online rate.
+            if (Upat5 != null) { Upat5.Upat5OnlineMaxMessJeSec = Upat5OnlineMaxMessJeSec; }
             // The buffer stays near 160000 frames whatever the rate. At 250/s that is 640 s; at
             // 75/s it is 2133 s and 159975 frames.
             MaxMessDauerInSec = 160000 / Upat5MessMaxMessJeSec;
@@ -332,6 +333,12 @@ namespace Upat5
                     Messung.IIcLRZ[(Int32)aSensorSet] = (UInt16)Upat5.ConfigInfo[(Int32)aSensorSet].Fixed.SensorType;
                 }
                 Messung.EEPROMData[(Int32)aSensorSet] = Upat5.ReadUmriss(aSensorSet);
+                // DuSchni averages only the sensors this layout has.
+                Boolean[] senExist = Messung.EEPROMData[(Int32)aSensorSet].SenExist ?? new Boolean[0];
+                for (Int32 i = 0; i < P.SensorAnz; i++)
+                {
+                    Messung.SensorExist[(Int32)aSensorSet][i] = i < senExist.Length && senExist[i];
+                }
                 // The device reports the maximum pressure in hundredths, so 6400 means 64 N/cm².
                 // The values 0, 64 and 62.5 are accepted without a warning.
                 Single maxDruck = .01f * Upat5.ConfigInfo[(Int32)aSensorSet].Fixed.SensorMaxPressure;

@@ -87,6 +87,8 @@ namespace Upat5
 
 namespace Upat5
 {
+    using Common;
+
     public static class G
     {
         /// <summary>

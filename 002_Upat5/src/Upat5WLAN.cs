@@ -193,7 +193,9 @@ namespace Upat5
 		public bool RestartSymelia;
 		public bool CreatedWirelessHostedNetwork;
 		string WlanPnpInstanceId;
-		readonly Common.WindowWk Owner;
+		// held as object, so the class and its static helpers also load where WPF is missing (Mono)
+		object OwnerObject;
+		Common.WindowWk Owner { get { return (Common.WindowWk)OwnerObject; } set { OwnerObject = value; } }
 		readonly string ProgDescription;
 		Common.LogMode LogMode;
 
@@ -201,7 +203,7 @@ namespace Upat5
 		volatile SensorSet PlayBackSensorSet;
 		volatile Boolean InPlayBack;
 
-		volatile int Upat5OnlineMaxMessJeSec;
+		public volatile int Upat5OnlineMaxMessJeSec;
 		public bool InCalibration;
 
 		private long TimeLastReset_InterLocked;
@@ -235,7 +237,7 @@ namespace Upat5
 			}
 			public void ReadTxtFile(string aFileName)
 			{
-				CTextFileRead tc = new CTextFileRead(aFileName, Common.LogModeEx.ThrowException, System.Text.Encoding.ASCII);
+				CTextFileRead tc = new CTextFileRead(aFileName, Common.LogModeEx.Exception, System.Text.Encoding.ASCII);
 				if (tc.Open(false))
 				{
 					try
@@ -693,7 +695,7 @@ namespace Upat5
 
 		public static Upat5WLAN.CSubnet8 FillSubnet8(ENetClass aNetClass, Int32 aSubnetNumber)
 		{
-			if (!aSubnetNumber.Inside(0, GetSubnet8MaxLfdNr(aNetClass)))
+			if (!aSubnetNumber.IsBetween(0, GetSubnet8MaxLfdNr(aNetClass)))
 				throw new ArgumentOutOfRangeException(@"aLfdNr", string.Format(@"FillSubnet8: Im {0} muss aLfdNr={1} im Bereich von 0 bis {2} liegen.",
 				  aNetClass.ToString(), aSubnetNumber, GetSubnet8MaxLfdNr(aNetClass).ToString()));
 			Upat5WLAN.CSubnet8 s8 = new Upat5WLAN.CSubnet8();
@@ -928,7 +930,7 @@ namespace Upat5
 			ProgDescription = aProgDescription;
 			WlanMode = aWlanMode;
 			if (!UP.IsWin7OrGreater)
-				WlanMode = Common.TWlanMode.Adhoc;
+				WlanMode = TWlanMode.Adhoc;
 			UpatMaxAnz = aUpatMaxAnz;
 			SensorAnz = aSensorAnz;
 			Upat5OnlineMaxMessJeSec = aUpat5OnlineMaxMessJeSec;
@@ -944,7 +946,7 @@ namespace Upat5
 			ProgDescription = aProgDescription;
 			WlanMode = aWlanMode;
 			if (!UP.IsWin7OrGreater)
-				WlanMode = Common.TWlanMode.Adhoc;
+				WlanMode = TWlanMode.Adhoc;
 			LogMode = aLogMode;
 			UpatMaxAnz = aUpatMaxAnz;
 			SensorAnz = aSensorAnz;
@@ -1019,7 +1021,7 @@ namespace Upat5
 					WinAPI.PostMessage(wirelessHostedNetworkUWPHandle, WinAPI.RegisterWindowMessage("um_WirelessHostedNetworkUWP"), umt_Handle32, aSymeliaHandle.ToInt32());
 				}
 				else
-					UP.LogError(Common.LogMode.Hist, "wirelessHostedNetworkUWPHandle == IntPtr.Zero");
+					UP.LogError(Common.LogMode.StdLogFile, "wirelessHostedNetworkUWPHandle == IntPtr.Zero");
 			}
 		}
 
@@ -1656,7 +1658,7 @@ namespace Upat5
 								if (aLength-8-2 == 0)
 								{
 									PlayBackMWFFArr[iIndex].TimeStamp = d;
-									PlayBackMWFFArr[iIndex].HasMW[(int)aSensorSet] = false;
+									PlayBackMWFFArr[iIndex].UpatNoMW[(int)aSensorSet] = true;
 								}
 								else
 								{										
@@ -1702,7 +1704,7 @@ namespace Upat5
 						u.RandPunkte[i].X = ki.SBoundaryPoints[i].X;
 						u.RandPunkte[i].Y = ki.SBoundaryPoints[i].Y;
 					}
-					if (cif.SensorType == IICTyp.SS240 && !UP.Equal(u.RandPunkte[0], u.RandPunkte[cif.SensorBoundaryPoints.Number - 1]))
+					if (cif.SensorType == IICTyp.SS240 && !u.RandPunkte[0].Equal(u.RandPunkte[cif.SensorBoundaryPoints.Number - 1]))
 					{
 						UP.ResizeArray(ref u.RandPunkte, 1);
 						u.RandPunkte[u.RandPunkte.Length - 1] = u.RandPunkte[0];
@@ -2066,7 +2068,7 @@ namespace Upat5
 			}
 			catch (Exception e)
 			{
-				UP.LogError(Common.LogMode.Hist, @"SendDatagram: " + e.Message + e.StackTrace);
+				UP.LogError(Common.LogMode.StdLogFile, @"SendDatagram: " + e.Message + e.StackTrace);
 				MessageBox.Show(e.Message + e.StackTrace, @"SendDatagram", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			return false;
@@ -2828,7 +2830,7 @@ namespace Upat5
 		{
 			List<CInterface> l = GetInterfaces();
 			var wndSelect = new Common.wndSelectComboBox(ResU5.Wählen_Sie_den_zu_verwendenden_WLAN_Adapter_aus_, null, l.ToList<object>());
-			bool? b = UP.ShowDialog(wndSelect, UP.WindowMain);
+			bool? b = wndSelect.ShowDialog(UP.WindowMain);
 			if (b == true)
 			{
 				Common.WlanInterface iface1 = l[wndSelect.SelectedIndex].Interface;
@@ -2867,7 +2869,7 @@ namespace Upat5
 							return false;
 						}
 						var wndSelect = new wndSelectComboBox(ResU5.Wählen_Sie_das_zu_verwendende_WLAN_Adapter_symelia_Paar_aus_, null, ifl.ToList<object>());
-						bool? b = UP.ShowDialog(wndSelect, UP.WindowMain);
+						bool? b = wndSelect.ShowDialog(UP.WindowMain);
 						if (b == true)
 						{
 							CInterfaceNetwork ifn = ifl[wndSelect.SelectedIndex];
@@ -3077,7 +3079,7 @@ namespace Upat5
 				wndWlan wlan = new wndWlan(s, ResU5.Sender_im_Infrastruktur_Modus,
 					WlanClient, WlanInterfaceName, WlanUpat5NetClassesAndSubnetNumbers, NetClassAndSubnetNumberToNetzwerkString(NetClass, SubnetNumber), WlanMode);
 				wlan.Topmost = true;
-				if (UP.ShowDialog(wlan, UP.WindowMain) == true)
+				if (wlan.ShowDialog(UP.WindowMain) == true)
 				{
 					WlanInterfaceName = wlan.SelectedWlanInterface;
 					WlanUpat5NetClassesAndSubnetNumbers = wlan.Upats;
@@ -3276,7 +3278,7 @@ namespace Upat5
 					WirelessHostedNetworkUWPPC = new IPAddress(ip2.GetAddressBytes());
 				}
 			}
-			if (IPAddress.TryParse(aIPPc, out ip2))
+			if (IPAddress.TryParse(aIPUpat5, out ip2))
 			{
 				long l1 = BitConverter.ToUInt32(ip2.GetAddressBytes(), 0);
 				if (!WirelessHostedNetworkUWPUpat5.ContainsKey(l1))

@@ -204,7 +204,7 @@ namespace Upat5
             {
                // wird das Fenster durch simpel Klick auf das kleine x gekillt liefert ShowDialog Nothing (in WPF ByVal soetwas nicht möglich)
 
-               if (UP.ShowDialog(lInputWindows, aOwner) == true)
+               if (lInputWindows.ShowDialog(aOwner) == true)
                {
                   return lInputWindows.tbxInput.Text;
                }
@@ -234,7 +234,7 @@ namespace Upat5
          // The prompt is repeated until the text parses. Cancelling leaves the list unchanged.
          do
          {
-            lStr = wndInput.InputBox(this, ResU5.Geben_Sie_die_Kennzeichnung_für_ein_hinzuzufügendes_UPAT_System_usw_, WindowTitle);
+            lStr = wndInput.InputBox(this, ResU5.Geben_Sie_die_Kennzeichnung_für_ein_hinzuzufügendes_UPAT_System_usw_, WindowTitle, string.Empty);
             if (lStr == null) { return; }
          } while (!Upat5WLAN.NetzwerkStringToNetClassAndSubnetNumber(lStr, out lClass, out lSubnet));
          

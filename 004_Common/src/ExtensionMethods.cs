@@ -427,5 +427,77 @@ namespace Common
     /// </summary>
     public static bool IsDisposed(this System.Windows.Window aWindow) =>
       UP.GetFieldValue(aWindow, "_disposed") is bool Result && Result;
+
+    /// <summary>
+    /// True when more than aMs milliseconds have passed since aStartTicks (a value of UP.TicksNow).
+    /// </summary>
+    public static bool TicksAreMsOver(this long aStartTicks, int aMs) =>
+      UP.TicksNow - aStartTicks > aMs * UP.TicksPerMs;
+
+    #region Xml
+    /// <summary>
+    /// The text of the first element named aPath[0] (at any depth, namespace ignored), then of
+    /// the first element named aPath[1] inside it, and so on, e.g. ("SSID", "name") in a WLAN
+    /// profile. A missing element gives string.Empty; text that is no XML throws.
+    /// </summary>
+    public static string GetXmlElement(this string aXml, params string[] aPath)
+    {
+      System.Xml.Linq.XContainer lContainer = System.Xml.Linq.XDocument.Parse(aXml);
+      foreach (string lName in aPath)
+      {
+        System.Xml.Linq.XElement lFound = null;
+        foreach (System.Xml.Linq.XElement lElement in lContainer.Descendants())
+        {
+          if (lElement.Name.LocalName == lName)
+          {
+            lFound = lElement;
+            break;
+          }
+        }
+        if (lFound == null)
+        {
+          return string.Empty;
+        }
+        lContainer = lFound;
+      }
+      return ((System.Xml.Linq.XElement)lContainer).Value;
+    }
+    #endregion
+
+    #region Coding
+    /// <summary>
+    /// Recodes each character in 0x20..0x7E to another one in that range, mirrored around a
+    /// point that depends on aKey and the position; other characters stay. Applying it twice
+    /// gives the text back.
+    /// </summary>
+    public static string CodeOrDecodeString20To7E(this string aString, int aKey)
+    {
+      const int First = 0x20;
+      const int Count = 0x7E - 0x20 + 1;
+      char[] lChars = aString.ToCharArray();
+      for (int i = 0; i < lChars.Length; i++)
+      {
+        int lCode = lChars[i] - First;
+        if (lCode >= 0 && lCode < Count)
+        {
+          lChars[i] = (char)(First + (int)((((long)aKey + i - lCode) % Count + Count) % Count));
+        }
+      }
+      return new string(lChars);
+    }
+
+    /// <summary>
+    /// Each character as hex digits (two for 0x00..0xFF), joined by aSeparator.
+    /// </summary>
+    public static string ToHexString(this string aString, string aSeparator)
+    {
+      string[] lHex = new string[aString.Length];
+      for (int i = 0; i < aString.Length; i++)
+      {
+        lHex[i] = ((int)aString[i]).ToString("X2");
+      }
+      return string.Join(aSeparator, lHex);
+    }
+    #endregion
   }
 }
