@@ -1,5 +1,6 @@
 using Common;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 
 namespace galbeZo
@@ -21,7 +22,7 @@ namespace galbeZo
             Upat5.TWlanMode WlanMode = (
               (Environment.GetCommandLineArgs().Length >= 2) &&
               (Environment.GetCommandLineArgs()[1] == "adhoc") ?
-              Upat5.TWlanMode.wmLanOverAdHoc : Upat5.TWlanMode.wmLanOverHostedNetwork
+              Upat5.TWlanMode.Adhoc : Upat5.TWlanMode.InfraViaHostedNetwork
             );
 
             Main = new Upat5.Main(this, "exceptions@vendor.example", @"..\data\symelia.ini", WlanMode, 800);
@@ -47,6 +48,7 @@ namespace galbeZo
 
         private void WindowMain_Closed(object sender, EventArgs e)
         {
+            connection.Stop();
             Main.Closed();
         }
 
@@ -67,9 +69,18 @@ namespace galbeZo
 
         private void MNU_WLAN_SubmenuOpened(object sender, RoutedEventArgs e)
         {
+            DisableEnableWlanMenuItem();
+        }
+
+        /// <summary>
+        /// Offers Disable or Enable WLAN device; Connection asks the same before it disables or
+        /// enables.
+        /// </summary>
+        internal void DisableEnableWlanMenuItem()
+        {
             // With an unknown net class, neither menu item can be offered, because the interface
             // cannot be looked up.
-            if (Main.Upat5.NetClass == Upat5.Upat5WLAN.ENetClass.ncUnknown)
+            if (Main.Upat5.NetClass == Upat5.Upat5WLAN.ENetClass.None)
             {
                 MNU_DisableWlanDevice.IsEnabled = false;
                 MNU_EnableWlanDevice.IsEnabled = false;
@@ -101,6 +112,22 @@ namespace galbeZo
         #region -------------------------------------------------------------------- Messen Menu
         private void MNU_Info_Click(object sender, RoutedEventArgs e)
         {
+            Info(sender);
+        }
+
+        /// <summary>
+        /// Shows the Info menu's notes and returns them, so Connection can send them back.
+        /// </summary>
+        internal List<string> Info(object sender)
+        {
+            List<string> lHinweise = new List<string>();
+            void Hinweis(string aFormat, params object[] aArg)
+            {
+                string lHinweis = string.Format(aFormat, aArg);
+                lHinweise.Add(lHinweis);
+                Upat5.Main.BenutzerHinweis(lHinweis);
+            }
+
             if (sender == MNU_Info)
             {
                 bool lGefunden = false;
@@ -139,20 +166,20 @@ namespace galbeZo
                         float lMessbereichBreite = (xmax - xmin) / 1000 * Umriss.Size1000X;
                         float lMessbereichLaenge = (ymax - ymin) / 1000 * Umriss.Size1000Y;
 
-                        Upat5.Main.BenutzerHinweis("{0}: Columns={1}; Lines={2}; Column-Dist={3}mm;  Line-Dist={4}mm; Width={5}mm; Length={6}mm; Size={7}",
+                        Hinweis("{0}: Columns={1}; Lines={2}; Column-Dist={3}mm;  Line-Dist={4}mm; Width={5}mm; Length={6}mm; Size={7}",
                           (Upat5.SensorSet)i, lZahlSpalten, lZahlZeilen,
                           lSpaltenverstand.ToString("F1"), lZeilenverstand.ToString("F1"),
                           lMessbereichBreite.ToString("F1"), lMessbereichLaenge.ToString("F1"), Main.Messung.SohlenGroessen[i]);
                         lGefunden = true;
                     }
                 }
-                if (!lGefunden) Upat5.Main.BenutzerHinweis("Not found.");
+                if (!lGefunden) Hinweis("Not found.");
             }
             if (Main.Messung.DruMessExist)
             {
                 // Recording length in seconds is the last frame index times the per-frame interval
                 // in ms. Example: index 800 at 5 ms gives 4.000.
-                Upat5.Main.BenutzerHinweis("Reading: {0}sec  F:Error x:Reserved ?:NoSyncUpat; SyncUpat: 0:NoSyncLevel 1..6:SyncLevel(1:ShortDelay...6:LongDelay)", (Main.Messung.MWFFArrLastIdx * Main.TimeDiffJeMessMs / 1000.0f).ToString("F3"));
+                Hinweis("Reading: {0}sec  F:Error x:Reserved ?:NoSyncUpat; SyncUpat: 0:NoSyncLevel 1..6:SyncLevel(1:ShortDelay...6:LongDelay)", (Main.Messung.MWFFArrLastIdx * Main.TimeDiffJeMessMs / 1000.0f).ToString("F3"));
                 bool lSynchronisationInDruck = false;
                 // Capacity is one character per frame, since every recorded frame appends exactly
                 // one symbol.
@@ -188,12 +215,21 @@ namespace galbeZo
                         if (lSynchronisationInDruck) break;
                     }
                 }
-                if (lSynchronisationInDruck) Upat5.Main.BenutzerHinweis("Sync: {0}", lS.ToString());
-                else Upat5.Main.BenutzerHinweis("No Sync-UPAT");
+                if (lSynchronisationInDruck) Hinweis("Sync: {0}", lS.ToString());
+                else Hinweis("No Sync-UPAT");
             }
+            return lHinweise;
         }
 
         private void MNU_Start_Click(object sender, RoutedEventArgs e)
+        {
+            Start();
+        }
+
+        /// <summary>
+        /// The Start menu's sequence, also run by Connection; false when no side can record.
+        /// </summary>
+        internal bool Start()
         {
             // Starting needs at least one side with a correct IIC, otherwise there is nothing to
             // record.
@@ -205,18 +241,20 @@ namespace galbeZo
                 Main.Messung.ReDimMWFF(Main.MWFFArrMaxMessIdx, false);
                 Main.MWFFArrRecordIdx = -1;
 
-                Main.RecMode = Upat5.TMode.mRecord;
-                Main.Measurement(Upat5.TMeasurementMode.mmNormal | Upat5.TMeasurementMode.mmMillisecond);
+                Main.RecMode = Upat5.TMode.Aufnahme;
+                Main.Measurement(Upat5.TMeasurementMode.OnlineAndRecording);
                 // The last index is set to -1 after Measurement starts. This leaves the recording
                 // empty until the first frame arrives.
                 Main.Messung.MWFFArrLastIdx = -1;
                 Upat5.Main.BenutzerHinweis("Start...");
 
                 DisableEnableMenuItem();
+                return true;
             }
             else
             {
                 Upat5.Main.BenutzerHinweis("Not found.");
+                return false;
             }
         }
 
@@ -228,24 +266,23 @@ namespace galbeZo
 
         #region -------------------------------------------------------------------- MainForm - Handling
         /// <summary>
-        /// Keeps Info, Start and Stop consistent with RecMode. Any RecMode value not listed here
-        /// leaves the menu items unchanged.
+        /// Keeps Info, Start and Stop consistent with RecMode; the three cases cover every TMode.
         /// </summary>
         internal void DisableEnableMenuItem()
         {
             switch (Main.RecMode)
             {
-                case Upat5.TMode.mNoAction:
+                case Upat5.TMode.Stop:
                     MNU_Info.IsEnabled = true;
                     MNU_Start.IsEnabled = true;
                     MNU_Stop.IsEnabled = false;
                     break;
-                case Upat5.TMode.mRecord:
+                case Upat5.TMode.Aufnahme:
                     MNU_Info.IsEnabled = true;
                     MNU_Start.IsEnabled = false;
                     MNU_Stop.IsEnabled = true;
                     break;
-                case Upat5.TMode.mExecuting:
+                case Upat5.TMode.None:
                     MNU_Info.IsEnabled = false;
                     MNU_Start.IsEnabled = false;
                     MNU_Stop.IsEnabled = false;
