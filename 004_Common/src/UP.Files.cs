@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.ServiceProcess;
 using System.Text;
 using System.Threading;
 
@@ -124,8 +125,7 @@ namespace Common
     /// <summary>
     /// Closes every handle that aProcess holds open on the file aFileName, so other processes
     /// can open, replace or delete it (e.g. a handle on a Jet database left behind after its
-    /// connection was closed). On Windows it walks the system handle table; elsewhere only the
-    /// current process's own descriptors can be closed.
+    /// connection was closed). It walks the system handle table.
     /// </summary>
     public static void CloseFileHandle(Process aProcess, string aFileName)
     {
@@ -135,16 +135,6 @@ namespace Common
       {
         lOwnProcess = aProcess.Id == lCurrentProcess.Id;
       }
-      if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-      {
-        if (!lOwnProcess)
-        {
-          throw new PlatformNotSupportedException(@"CloseFileHandle: only the own process's files can be closed here.");
-        }
-        CloseOwnFileDescriptors(lFullName);
-        return;
-      }
-
       // The name as the handles report it (mapped and subst drives, short names resolved).
       string lFinalName = GetFinalPathNameOfFile(lFullName) ?? lFullName;
       IntPtr lProcessHandle = lOwnProcess ? FileHandleNative.GetCurrentProcess() : FileHandleNative.OpenProcess(FileHandleNative.PROCESS_DUP_HANDLE, false, aProcess.Id);
@@ -286,47 +276,7 @@ namespace Common
     }
 
     /// <summary>
-    /// Releases the current process's file descriptors on aFullName (Unix: /proc/self/fd).
-    /// </summary>
-    private static void CloseOwnFileDescriptors(string aFullName)
-    {
-      const string lFdDirectory = @"/proc/self/fd";
-      byte[] lTarget = new byte[4096];
-      foreach (string lFd in Directory.GetFiles(lFdDirectory))
-      {
-        int lNumber;
-        if (!int.TryParse(Path.GetFileName(lFd), out lNumber))
-        {
-          continue;
-        }
-        long lLength = FileHandleNative.readlink(lFd, lTarget, new IntPtr(lTarget.Length)).ToInt64();
-        if (lLength > 0 && Encoding.UTF8.GetString(lTarget, 0, (int)lLength) == aFullName)
-        {
-          // /dev/null takes the descriptor's place, which releases the file, while the number
-          // stays taken, so the owner's later close doesn't hit a descriptor opened meanwhile.
-          int lNull = FileHandleNative.open(@"/dev/null", FileHandleNative.O_RDWR);
-          if (lNull < 0)
-          {
-            throw new Win32Exception(Marshal.GetLastWin32Error());
-          }
-          try
-          {
-            if (FileHandleNative.dup2(lNull, lNumber) < 0)
-            {
-              throw new Win32Exception(Marshal.GetLastWin32Error());
-            }
-          }
-          finally
-          {
-            FileHandleNative.close(lNull);
-          }
-          DbgView(@"CloseFileHandle: {0} descriptor {1} closed", aFullName, lNumber);
-        }
-      }
-    }
-
-    /// <summary>
-    /// Windows (ntdll, kernel32) and Unix (libc) calls of CloseFileHandle.
+    /// The ntdll and kernel32 calls of CloseFileHandle.
     /// </summary>
     private static class FileHandleNative
     {
@@ -380,20 +330,6 @@ namespace Common
 
       [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
       internal static extern uint GetFinalPathNameByHandle(IntPtr aFile, StringBuilder aFilePath, uint aFilePathLength, uint aFlags);
-
-      [DllImport("libc", SetLastError = true)]
-      internal static extern IntPtr readlink(string aPath, byte[] aBuffer, IntPtr aBufferSize);
-
-      internal const int O_RDWR = 2;
-
-      [DllImport("libc", SetLastError = true)]
-      internal static extern int open(string aPath, int aFlags);
-
-      [DllImport("libc", SetLastError = true)]
-      internal static extern int dup2(int aOldFd, int aNewFd);
-
-      [DllImport("libc", SetLastError = true)]
-      internal static extern int close(int aFd);
     }
     #endregion
 
@@ -467,78 +403,18 @@ namespace Common
     /// </summary>
     public static bool? ServiceRuns(string aService, string aMachine)
     {
-      IntPtr lManager = IntPtr.Zero;
-      IntPtr lService = IntPtr.Zero;
       try
       {
-        lManager = ServiceNative.OpenSCManager(string.IsNullOrEmpty(aMachine) || aMachine == @"." ? null : aMachine, null, ServiceNative.SC_MANAGER_CONNECT);
-        if (lManager == IntPtr.Zero)
+        using (ServiceController lService = new ServiceController(aService, string.IsNullOrEmpty(aMachine) ? @"." : aMachine))
         {
-          return null;
+          return lService.Status == ServiceControllerStatus.Running;
         }
-        lService = ServiceNative.OpenService(lManager, aService, ServiceNative.SERVICE_QUERY_STATUS);
-        if (lService == IntPtr.Zero)
-        {
-          return null;
-        }
-        ServiceNative.SERVICE_STATUS lStatus;
-        if (!ServiceNative.QueryServiceStatus(lService, out lStatus))
-        {
-          return null;
-        }
-        return lStatus.dwCurrentState == ServiceNative.SERVICE_RUNNING;
       }
       catch (Exception ex)
       {
-        // e.g. no advapi32 outside Windows
         DbgView(@"ServiceRuns: {0}: {1}", aService, ex.Message);
         return null;
       }
-      finally
-      {
-        if (lService != IntPtr.Zero)
-        {
-          ServiceNative.CloseServiceHandle(lService);
-        }
-        if (lManager != IntPtr.Zero)
-        {
-          ServiceNative.CloseServiceHandle(lManager);
-        }
-      }
-    }
-
-    /// <summary>
-    /// The service control manager calls of ServiceRuns.
-    /// </summary>
-    private static class ServiceNative
-    {
-      [StructLayout(LayoutKind.Sequential)]
-      internal struct SERVICE_STATUS
-      {
-        public uint dwServiceType;
-        public uint dwCurrentState;
-        public uint dwControlsAccepted;
-        public uint dwWin32ExitCode;
-        public uint dwServiceSpecificExitCode;
-        public uint dwCheckPoint;
-        public uint dwWaitHint;
-      }
-
-      internal const uint SC_MANAGER_CONNECT = 0x0001;
-      internal const uint SERVICE_QUERY_STATUS = 0x0004;
-      internal const uint SERVICE_RUNNING = 0x00000004;
-
-      [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-      internal static extern IntPtr OpenSCManager(string aMachineName, string aDatabaseName, uint aDesiredAccess);
-
-      [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-      internal static extern IntPtr OpenService(IntPtr aSCManager, string aServiceName, uint aDesiredAccess);
-
-      [DllImport("advapi32.dll", SetLastError = true)]
-      internal static extern bool QueryServiceStatus(IntPtr aService, out SERVICE_STATUS aServiceStatus);
-
-      [DllImport("advapi32.dll", SetLastError = true)]
-      internal static extern bool CloseServiceHandle(IntPtr aSCObject);
     }
     #endregion
 
