@@ -203,13 +203,12 @@ namespace Common
     /// <summary>
     /// Restarts the WLAN connection of aInterface: disconnects it from the network it is on (e.g.
     /// one that gave it an address by DHCP) and starts a scan, so the caller can connect it to
-    /// the wanted network. aInterface is then fetched anew from aClient, as the adapter's
-    /// objects can change. With aWait the call waits (at most 5 s) until the adapter reports
-    /// Disconnected.
+    /// the wanted network. With aWait the call waits (at most 5 s) until the adapter reports
+    /// Disconnected. aInterface stays valid (a WlanInterface queries its adapter by GUID each
+    /// time), so aClient is not needed to fetch it anew.
     /// </summary>
     public static void WlanRestart(WlanClient aClient, ref WlanInterface aInterface, bool aWait)
     {
-      Guid lGuid = aInterface.Guid;
       DbgView(@"WlanRestart({0}): State={1}", aInterface.Name, aInterface.State);
       if (aInterface.State != WlanInterfaceState.Disconnected)
       {
@@ -231,17 +230,6 @@ namespace Common
       {
         // A scan already running or a switched-off radio only costs the fresh network list.
         DbgView(@"WlanRestart({0}): Scan: {1}", aInterface.Name, ex.Message);
-      }
-      if (aClient != null)
-      {
-        foreach (WlanInterface lInterface in aClient.Interfaces)
-        {
-          if (lInterface.Guid == lGuid)
-          {
-            aInterface = lInterface;
-            break;
-          }
-        }
       }
       DbgView(@"WlanRestart({0}): State={1}", aInterface.Name, aInterface.State);
     }

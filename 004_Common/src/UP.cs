@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Configuration;
 using System.Diagnostics;
 using System.Globalization;
@@ -11,7 +10,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 
 namespace Common
 {
@@ -41,7 +39,6 @@ namespace Common
     internal static string ExceptionReceivingAddress = "";
 
     private static bool runOnce;
-    private static int initThreadId;
 
     /// <summary>
     /// Called once at start, on the main thread. aFlag2 and aFlag3 are taken for the caller's
@@ -50,7 +47,6 @@ namespace Common
     public static void Init(bool aRunOnce, bool aFlag2, bool aFlag3, string aExceptionReceivingAddress, string aDefaultIniFile)
     {
       runOnce = aRunOnce;
-      initThreadId = Thread.CurrentThread.ManagedThreadId;
       ExceptionReceivingAddress = aExceptionReceivingAddress ?? "";
       DefaultIniFile = aDefaultIniFile ?? "";
       CLogFile.Init();
@@ -82,12 +78,7 @@ namespace Common
       get
       {
         AssemblyCompanyAttribute lAttribute = GetApplicationAttribute<AssemblyCompanyAttribute>();
-        if (lAttribute != null && !string.IsNullOrWhiteSpace(lAttribute.Company))
-        {
-          return lAttribute.Company;
-        }
-        string lCompany = FileVersionInfo.GetVersionInfo(ApplicationExecutablePath).CompanyName;
-        return lCompany ?? "";
+        return lAttribute == null ? "" : lAttribute.Company;
       }
     }
 
@@ -170,7 +161,8 @@ namespace Common
     private static readonly string[] DesignerProcessNames = { "devenv", "XDesProc", "WpfSurface", "Blend" };
 
     /// <summary>
-    /// True when the code runs inside a designer (Visual Studio, Blend) rather than in the program.
+    /// True when the code runs inside a designer (Visual Studio, Blend) rather than in the program:
+    /// the WPF designers run it in their own processes.
     /// </summary>
     public static bool DesignMode
     {
@@ -178,15 +170,7 @@ namespace Common
       {
         if (designMode == null)
         {
-          bool lDesignMode = LicenseManager.UsageMode == LicenseUsageMode.Designtime;
-          foreach (string lName in DesignerProcessNames)
-          {
-            if (string.Equals(ProcessName, lName, StringComparison.OrdinalIgnoreCase))
-            {
-              lDesignMode = true;
-            }
-          }
-          designMode = lDesignMode;
+          designMode = Array.Exists(DesignerProcessNames, lName => string.Equals(ProcessName, lName, StringComparison.OrdinalIgnoreCase));
         }
         return designMode.Value;
       }
@@ -199,11 +183,7 @@ namespace Common
 
     public static bool IsWin7OrGreater
     {
-      get
-      {
-        return Environment.OSVersion.Platform == PlatformID.Win32NT
-          && Environment.OSVersion.Version >= new Version(6, 1);
-      }
+      get { return Environment.OSVersion.Version >= new Version(6, 1); }
     }
 
     private static int processId;
@@ -366,21 +346,17 @@ namespace Common
       const int cPeHeaderOffset = 60;
       const int cLinkerTimestampOffset = 8;
       byte[] lBuffer = new byte[2048];
-      int lRead = 0;
+      int lRead;
       try
       {
         using (FileStream lStream = new FileStream(aFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
-          int lCount;
-          while (lRead < lBuffer.Length && (lCount = lStream.Read(lBuffer, lRead, lBuffer.Length - lRead)) > 0)
-          {
-            lRead += lCount;
-          }
+          lRead = lStream.Read(lBuffer, 0, lBuffer.Length);
         }
       }
       catch (Exception lException)
       {
-        WriteDbgView("RetrieveLinkerTimestamp(" + aFilePath + "): " + lException.Message);
+        DbgView("RetrieveLinkerTimestamp(" + aFilePath + "): " + lException.Message);
         return DateTime.MinValue;
       }
       if (lRead < cPeHeaderOffset + 4 || lBuffer[0] != 'M' || lBuffer[1] != 'Z')
@@ -422,28 +398,19 @@ namespace Common
     public static string GetMemoryStatusString()
     {
       const ulong cMB = 1024 * 1024;
-      try
+      MEMORYSTATUSEX lStatus = new MEMORYSTATUSEX();
+      lStatus.dwLength = (uint)Marshal.SizeOf(typeof(MEMORYSTATUSEX));
+      if (!GlobalMemoryStatusEx(ref lStatus))
       {
-        MEMORYSTATUSEX lStatus = new MEMORYSTATUSEX();
-        lStatus.dwLength = (uint)Marshal.SizeOf(typeof(MEMORYSTATUSEX));
-        if (!GlobalMemoryStatusEx(ref lStatus))
-        {
-          return "";
-        }
-        return string.Format(CultureInfo.InvariantCulture,
-          "MemoryLoad={0}%, Physical={1}/{2} MB free, PageFile={3}/{4} MB free, Virtual={5}/{6} MB free, WorkingSet={7} MB",
-          lStatus.dwMemoryLoad,
-          lStatus.ullAvailPhys / cMB, lStatus.ullTotalPhys / cMB,
-          lStatus.ullAvailPageFile / cMB, lStatus.ullTotalPageFile / cMB,
-          lStatus.ullAvailVirtual / cMB, lStatus.ullTotalVirtual / cMB,
-          Environment.WorkingSet / (long)cMB);
-      }
-      catch (Exception lException)
-      {
-        // e.g. no kernel32 outside Windows
-        WriteDbgView("GetMemoryStatusString: " + lException.Message);
         return "";
       }
+      return string.Format(CultureInfo.InvariantCulture,
+        "MemoryLoad={0}%, Physical={1}/{2} MB free, PageFile={3}/{4} MB free, Virtual={5}/{6} MB free, WorkingSet={7} MB",
+        lStatus.dwMemoryLoad,
+        lStatus.ullAvailPhys / cMB, lStatus.ullTotalPhys / cMB,
+        lStatus.ullAvailPageFile / cMB, lStatus.ullTotalPageFile / cMB,
+        lStatus.ullAvailVirtual / cMB, lStatus.ullTotalVirtual / cMB,
+        Environment.WorkingSet / (long)cMB);
     }
 
     private static readonly string[] VirtualMachineMarks =
@@ -515,7 +482,6 @@ namespace Common
           lResult.Add(lCulture);
         }
       }
-      lResult.Sort((x, y) => string.Compare(x.EnglishName, y.EnglishName, StringComparison.OrdinalIgnoreCase));
       return lResult;
     }
 
@@ -543,21 +509,6 @@ namespace Common
     private static extern void OutputDebugString(string lpOutputString);
 
     /// <summary>
-    /// Writes one line of debug output (Sysinternals DebugView, the debugger's output window).
-    /// </summary>
-    private static void WriteDbgView(string aText)
-    {
-      if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-      {
-        OutputDebugString("[" + ProcessName + "] " + aText + "\r\n");
-      }
-      else
-      {
-        Trace.WriteLine("[" + ProcessName + "] " + aText);
-      }
-    }
-
-    /// <summary>
     /// Without arguments the text is taken as it is, so braces in it need no escaping.
     /// </summary>
     private static string FormatText(string aFormat, object[] aArgs)
@@ -570,11 +521,12 @@ namespace Common
     }
 
     /// <summary>
-    /// Debug output of the formatted text (see WriteDbgView).
+    /// One line of debug output of the formatted text (Sysinternals DebugView, the debugger's
+    /// output window).
     /// </summary>
     public static void DbgView(string aFormat, params object[] aArgs)
     {
-      WriteDbgView(FormatText(aFormat, aArgs));
+      OutputDebugString("[" + ProcessName + "] " + FormatText(aFormat, aArgs) + "\r\n");
     }
 
     /// <summary>
@@ -593,7 +545,7 @@ namespace Common
     {
       if ((aLogMode & LogMode.DbgView) != 0)
       {
-        WriteDbgView(aText);
+        DbgView(aText);
       }
       if ((aLogMode & LogMode.StdLogFile) != 0)
       {
