@@ -32,33 +32,12 @@ namespace Common
 
     #region FromWindow
     /// <summary>
-    /// The monitor that holds aWindow. Before the window has a handle this is the monitor of its
-    /// Left/Top when they are set, else the owner's monitor, else the monitor with the mouse.
+    /// The monitor that holds aWindow (nearest to it). The callers run once the window has its
+    /// handle (SourceInitialized, Loaded).
     /// </summary>
     public static Screen_ FromWindow(Window aWindow)
     {
-      DpiScale lDpi = VisualTreeHelper.GetDpi(aWindow);
-      IntPtr lHandle = new WindowInteropHelper(aWindow).Handle;
-      System.Windows.Forms.Screen lScreen;
-
-      if (lHandle != IntPtr.Zero)
-      {
-        lScreen = System.Windows.Forms.Screen.FromHandle(lHandle);
-      }
-      else if (!double.IsNaN(aWindow.Left) && !double.IsNaN(aWindow.Top))
-      {
-        Size lSize = GetSize(aWindow);
-        lScreen = System.Windows.Forms.Screen.FromRectangle(DipToPixel(new Rect(aWindow.Left, aWindow.Top, Math.Max(lSize.Width, 1), Math.Max(lSize.Height, 1)), lDpi));
-      }
-      else if (aWindow.Owner != null)
-      {
-        return FromWindow(aWindow.Owner);
-      }
-      else
-      {
-        lScreen = System.Windows.Forms.Screen.FromPoint(System.Windows.Forms.Control.MousePosition);
-      }
-      return new Screen_(lScreen, lDpi);
+      return new Screen_(System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(aWindow).Handle), VisualTreeHelper.GetDpi(aWindow));
     }
     #endregion
 
@@ -176,13 +155,6 @@ namespace Common
     private static Rect PixelToDip(System.Drawing.Rectangle aRect, DpiScale aDpi)
     {
       return new Rect(aRect.X / aDpi.DpiScaleX, aRect.Y / aDpi.DpiScaleY, aRect.Width / aDpi.DpiScaleX, aRect.Height / aDpi.DpiScaleY);
-    }
-
-    private static System.Drawing.Rectangle DipToPixel(Rect aRect, DpiScale aDpi)
-    {
-      return new System.Drawing.Rectangle(
-        (int)Math.Round(aRect.X * aDpi.DpiScaleX), (int)Math.Round(aRect.Y * aDpi.DpiScaleY),
-        (int)Math.Round(aRect.Width * aDpi.DpiScaleX), (int)Math.Round(aRect.Height * aDpi.DpiScaleY));
     }
     #endregion
   }

@@ -7,7 +7,6 @@ namespace Common
   /// The printer settings that CPrintDlg saves from a print ticket and applies to one again. A null
   /// value means "not saved": the printer's own value stands.
   /// </summary>
-  [Serializable]
   public struct TPrinterSettings
   {
     public string DeviceName;

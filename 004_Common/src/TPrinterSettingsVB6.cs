@@ -6,7 +6,6 @@ namespace Common
   /// Printer settings as the VB6 Printer object kept them; CPrintDlg.PrinterSettingsVB6ToPrinterSettings
   /// maps them to TPrinterSettings.
   /// </summary>
-  [Serializable]
   public struct TPrinterSettingsVB6
   {
     public string DeviceName;

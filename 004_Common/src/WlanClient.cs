@@ -6,10 +6,9 @@ namespace Common
   /// <summary>
   /// A session with the WLAN service (wlanapi.dll). The constructor throws a Win32Exception when
   /// the session cannot be opened (its HResult is E_FAIL; NativeErrorCode 1062 means the WLAN
-  /// AutoConfig service is not running). Dispose closes the session; otherwise the finalizer of the
-  /// handle does.
+  /// AutoConfig service is not running). The finalizer of the handle closes the session.
   /// </summary>
-  public class WlanClient : IDisposable
+  public class WlanClient
   {
     internal WlanNative.WlanClientHandle Handle { get; private set; }
 
@@ -19,11 +18,6 @@ namespace Common
       WlanNative.WlanClientHandle lHandle;
       WlanNative.ThrowIfError(WlanNative.WlanOpenHandle(WlanNative.WLAN_CLIENT_VERSION_VISTA, IntPtr.Zero, out lNegotiatedVersion, out lHandle));
       Handle = lHandle;
-    }
-
-    public void Dispose()
-    {
-      Handle.Dispose();
     }
 
     /// <summary>
@@ -53,13 +47,12 @@ namespace Common
     {
       get
       {
-        WlanNative.WLAN_HOSTED_NETWORK_STATUS lStatus;
-        if (!WlanNative.TryQueryHostedNetworkStatus(Handle, out lStatus))
+        IntPtr lData;
+        if (WlanNative.WlanHostedNetworkQueryStatus(Handle, out lData, IntPtr.Zero) != WlanNative.ERROR_SUCCESS)
           return null;
-        if (lStatus.HostedNetworkState == WlanHostedNetworkState.Unavailable)
+        if (WlanNative.ReadAndFree<WlanNative.WLAN_HOSTED_NETWORK_STATUS>(lData).HostedNetworkState == WlanHostedNetworkState.Unavailable)
         {
           uint lSize;
-          IntPtr lData;
           uint lValueType;
           if (WlanNative.WlanHostedNetworkQueryProperty(Handle, WlanNative.WLAN_HOSTED_NETWORK_OPCODE.wlan_hosted_network_opcode_enable, out lSize, out lData, out lValueType, IntPtr.Zero) != WlanNative.ERROR_SUCCESS)
             return null;

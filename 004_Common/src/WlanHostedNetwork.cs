@@ -61,8 +61,8 @@ namespace Common
     }
 
     /// <summary>
-    /// The secondary (user) key. A passphrase comes as ASCII text with a terminating zero, a binary
-    /// key as 32 bytes, given here as hex text. With no key set, the key material is empty.
+    /// The secondary (user) key. A passphrase comes as ASCII text with a terminating zero. With no
+    /// key set, the key material is empty.
     /// </summary>
     public Key SecondaryKey
     {
@@ -85,27 +85,18 @@ namespace Common
         {
           WlanNative.WlanFreeMemory(lData);
         }
-        if (lIsPassPhrase)
-          return new Key(Encoding.ASCII.GetString(lBytes).TrimEnd('\0'), true);
-        StringBuilder lHex = new StringBuilder(lBytes.Length * 2);
-        foreach (byte lByte in lBytes)
-          lHex.Append(lByte.ToString("X2"));
-        return new Key(lHex.ToString(), false);
+        return new Key(Encoding.ASCII.GetString(lBytes).TrimEnd('\0'), lIsPassPhrase);
       }
     }
 
     /// <summary>
-    /// Stops the hosted network for all clients (WlanHostedNetworkForceStop). That needs elevated
-    /// rights; without them only this client's own use ends (WlanHostedNetworkStopUsing). True if
-    /// the call succeeded.
+    /// Stops the hosted network for all clients (WlanHostedNetworkForceStop, needs elevated rights).
+    /// Does not throw (Upat5WLAN.Dispose calls it unguarded); true if the call succeeded.
     /// </summary>
     public bool Stop()
     {
       uint lFailReason;
-      int lError = WlanNative.WlanHostedNetworkForceStop(Client.Handle, out lFailReason, IntPtr.Zero);
-      if (lError == WlanNative.ERROR_ACCESS_DENIED)
-        lError = WlanNative.WlanHostedNetworkStopUsing(Client.Handle, out lFailReason, IntPtr.Zero);
-      return lError == WlanNative.ERROR_SUCCESS;
+      return WlanNative.WlanHostedNetworkForceStop(Client.Handle, out lFailReason, IntPtr.Zero) == WlanNative.ERROR_SUCCESS;
     }
 
     /// <summary>

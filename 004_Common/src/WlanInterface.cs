@@ -111,8 +111,7 @@ namespace Common
     {
       Guid lGuid = Guid;
       uint lReasonCode;
-      int lError = WlanNative.WlanSetProfile(Client.Handle, ref lGuid, (uint)aFlags, aProfileXml, null, aOverwrite, IntPtr.Zero, out lReasonCode);
-      WlanNative.ThrowIfError(lError, lReasonCode);
+      WlanNative.ThrowIfError(WlanNative.WlanSetProfile(Client.Handle, ref lGuid, (uint)aFlags, aProfileXml, null, aOverwrite, IntPtr.Zero, out lReasonCode));
     }
 
     public void DeleteProfile(string aProfileName)
@@ -130,10 +129,7 @@ namespace Common
       WlanNative.WLAN_CONNECTION_PARAMETERS lParams = new WlanNative.WLAN_CONNECTION_PARAMETERS();
       lParams.wlanConnectionMode = aMode;
       lParams.strProfile = aProfile;
-      lParams.pDot11Ssid = IntPtr.Zero;
-      lParams.pDesiredBssidList = IntPtr.Zero;
       lParams.dot11BssType = aBssType;
-      lParams.dwFlags = 0;
       WlanNative.ThrowIfError(WlanNative.WlanConnect(Client.Handle, ref lGuid, ref lParams, IntPtr.Zero));
     }
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
-using System.Text;
 using Microsoft.Win32.SafeHandles;
 
 namespace Common
@@ -21,7 +20,6 @@ namespace Common
     internal const uint WLAN_CLIENT_VERSION_VISTA = 2;
 
     internal const int ERROR_SUCCESS = 0;
-    internal const int ERROR_ACCESS_DENIED = 5;
 
     /// <summary>
     /// Offset of the first element in WLAN_INTERFACE_INFO_LIST, WLAN_PROFILE_INFO_LIST and
@@ -206,9 +204,6 @@ namespace Common
     [DllImport("wlanapi.dll")]
     internal static extern int WlanScan(WlanClientHandle hClientHandle, [In] ref Guid pInterfaceGuid, IntPtr pDot11Ssid, IntPtr pIeData, IntPtr pReserved);
 
-    [DllImport("wlanapi.dll", CharSet = CharSet.Unicode)]
-    internal static extern int WlanReasonCodeToString(uint dwReasonCode, int dwBufferSize, StringBuilder pStringBuffer, IntPtr pReserved);
-
     [DllImport("wlanapi.dll")]
     internal static extern int WlanHostedNetworkQueryProperty(WlanClientHandle hClientHandle, WLAN_HOSTED_NETWORK_OPCODE OpCode, out uint pdwDataSize, out IntPtr ppvData, out uint pWlanOpcodeValueType, IntPtr pvReserved);
 
@@ -220,9 +215,6 @@ namespace Common
 
     [DllImport("wlanapi.dll")]
     internal static extern int WlanHostedNetworkForceStop(WlanClientHandle hClientHandle, out uint pFailReason, IntPtr pvReserved);
-
-    [DllImport("wlanapi.dll")]
-    internal static extern int WlanHostedNetworkStopUsing(WlanClientHandle hClientHandle, out uint pFailReason, IntPtr pvReserved);
     #endregion
 
     #region Helpers
@@ -234,21 +226,6 @@ namespace Common
     {
       if (aError != ERROR_SUCCESS)
         throw new Win32Exception(aError);
-    }
-
-    /// <summary>
-    /// Like ThrowIfError, with the text of a WLAN_REASON_CODE appended to the message.
-    /// </summary>
-    internal static void ThrowIfError(int aError, uint aReasonCode)
-    {
-      if (aError == ERROR_SUCCESS)
-        return;
-      if (aReasonCode == 0)
-        throw new Win32Exception(aError);
-      StringBuilder lReason = new StringBuilder(512);
-      if (WlanReasonCodeToString(aReasonCode, lReason.Capacity, lReason, IntPtr.Zero) != ERROR_SUCCESS)
-        throw new Win32Exception(aError);
-      throw new Win32Exception(aError, string.Format(@"{0} ({1})", new Win32Exception(aError).Message, lReason.ToString()));
     }
 
     /// <summary>
@@ -288,27 +265,10 @@ namespace Common
     }
 
     /// <summary>
-    /// The hosted network status, or false when wlanapi cannot report it.
-    /// </summary>
-    internal static bool TryQueryHostedNetworkStatus(WlanClientHandle aHandle, out WLAN_HOSTED_NETWORK_STATUS aStatus)
-    {
-      IntPtr lData;
-      if (WlanHostedNetworkQueryStatus(aHandle, out lData, IntPtr.Zero) != ERROR_SUCCESS)
-      {
-        aStatus = new WLAN_HOSTED_NETWORK_STATUS();
-        return false;
-      }
-      aStatus = ReadAndFree<WLAN_HOSTED_NETWORK_STATUS>(lData);
-      return true;
-    }
-
-    /// <summary>
     /// The System.Net.NetworkInformation interface whose Id ("{GUID}") is aGuid, or null.
     /// </summary>
     internal static NetworkInterface FindNetworkInterface(Guid aGuid)
     {
-      if (aGuid == Guid.Empty)
-        return null;
       foreach (NetworkInterface lNic in NetworkInterface.GetAllNetworkInterfaces())
       {
         Guid lId;

@@ -25,19 +25,22 @@ namespace ADODB
     /// </summary>
     public void Open(string ConnectionString)
     {
-      Invoke("Open", BindingFlags.InvokeMethod, ConnectionString);
+      Invoke(ComObject, "Open", BindingFlags.InvokeMethod, ConnectionString);
     }
 
     public void Close()
     {
-      Invoke("Close", BindingFlags.InvokeMethod);
+      Invoke(ComObject, "Close", BindingFlags.InvokeMethod);
     }
 
-    private object Invoke(string aName, BindingFlags aFlags, params object[] aArgs)
+    /// <summary>
+    /// A late-bound IDispatch call; the ADOX stand-in makes its calls through it too.
+    /// </summary>
+    internal static object Invoke(object aComObject, string aName, BindingFlags aFlags, params object[] aArgs)
     {
       try
       {
-        return ComObject.GetType().InvokeMember(aName, aFlags, null, ComObject, aArgs);
+        return aComObject.GetType().InvokeMember(aName, aFlags, null, aComObject, aArgs);
       }
       catch (TargetInvocationException ex) when (ex.InnerException != null)
       {

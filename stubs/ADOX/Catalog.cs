@@ -4,13 +4,13 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using ADODB;
 
 namespace ADOX
 {
   public class Catalog
   {
     private readonly object comObject;
-    private object activeConnection;
 
     public Catalog()
     {
@@ -19,33 +19,16 @@ namespace ADOX
     }
 
     /// <summary>
-    /// An ADODB.Connection or a connection string, as in ADOX; null detaches the catalog
-    /// (VB: Set cat.ActiveConnection = Nothing).
+    /// The open connection the catalog works on; null detaches it (VB: Set cat.ActiveConnection = Nothing).
     /// </summary>
-    public object ActiveConnection
+    public Connection ActiveConnection
     {
-      get { return activeConnection; }
-      set
-      {
-        if (value == null)
-        {
-          ComLateBound.Invoke(comObject, "ActiveConnection", BindingFlags.PutRefDispProperty, new DispatchWrapper(null));
-        }
-        else if (value is ADODB.Connection lConnection)
-        {
-          ComLateBound.Invoke(comObject, "ActiveConnection", BindingFlags.PutRefDispProperty, lConnection.ComObject);
-        }
-        else
-        {
-          ComLateBound.Invoke(comObject, "ActiveConnection", BindingFlags.PutDispProperty, value);
-        }
-        activeConnection = value;
-      }
+      set { Connection.Invoke(comObject, "ActiveConnection", BindingFlags.PutRefDispProperty, value == null ? new DispatchWrapper(null) : value.ComObject); }
     }
 
     public Tables Tables
     {
-      get { return new Tables(ComLateBound.Invoke(comObject, "Tables", BindingFlags.GetProperty)); }
+      get { return new Tables(Connection.Invoke(comObject, "Tables", BindingFlags.GetProperty)); }
     }
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for ADOX.Column of the ADOX interop assembly (ADO Ext. for DDL and Security), which is
 // not served here. Setting Name renames the column in the database (late-bound COM).
 using System.Reflection;
+using ADODB;
 
 namespace ADOX
 {
@@ -15,8 +16,7 @@ namespace ADOX
 
     public string Name
     {
-      get { return (string)ComLateBound.Invoke(comObject, "Name", BindingFlags.GetProperty); }
-      set { ComLateBound.Invoke(comObject, "Name", BindingFlags.SetProperty, value); }
+      set { Connection.Invoke(comObject, "Name", BindingFlags.SetProperty, value); }
     }
   }
 }

@@ -1,5 +1,8 @@
 // Stand-in for ADOX.Columns of the ADOX interop assembly (ADO Ext. for DDL and Security), which is
-// not served here: a table's column collection, indexed by name or number (late-bound COM).
+// not served here: a table's column collection, indexed by name (late-bound COM).
+using System.Reflection;
+using ADODB;
+
 namespace ADOX
 {
   public class Columns
@@ -11,9 +14,9 @@ namespace ADOX
       comObject = aComObject;
     }
 
-    public Column this[object Item]
+    public Column this[string Item]
     {
-      get { return new Column(ComLateBound.Item(comObject, Item)); }
+      get { return new Column(Connection.Invoke(comObject, "Item", BindingFlags.GetProperty, Item)); }
     }
   }
 }

@@ -1,6 +1,7 @@
 // Stand-in for ADOX.Table of the ADOX interop assembly (ADO Ext. for DDL and Security), which is
 // not served here. Only Columns is used (late-bound COM).
 using System.Reflection;
+using ADODB;
 
 namespace ADOX
 {
@@ -15,7 +16,7 @@ namespace ADOX
 
     public Columns Columns
     {
-      get { return new Columns(ComLateBound.Invoke(comObject, "Columns", BindingFlags.GetProperty)); }
+      get { return new Columns(Connection.Invoke(comObject, "Columns", BindingFlags.GetProperty)); }
     }
   }
 }

@@ -1,5 +1,8 @@
 // Stand-in for ADOX.Tables of the ADOX interop assembly (ADO Ext. for DDL and Security), which is
-// not served here: the catalog's table collection, indexed by name or number (late-bound COM).
+// not served here: the catalog's table collection, indexed by name (late-bound COM).
+using System.Reflection;
+using ADODB;
+
 namespace ADOX
 {
   public class Tables
@@ -11,9 +14,9 @@ namespace ADOX
       comObject = aComObject;
     }
 
-    public Table this[object Item]
+    public Table this[string Item]
     {
-      get { return new Table(ComLateBound.Item(comObject, Item)); }
+      get { return new Table(Connection.Invoke(comObject, "Item", BindingFlags.GetProperty, Item)); }
     }
   }
 }
