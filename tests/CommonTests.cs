@@ -170,4 +170,35 @@ namespace Tests
       Directory.Delete(dir, true);
     }
   }
+
+  public class WlanTextTests
+  {
+    [Fact]
+    public void GetXmlElementReadsAWlanProfile()
+    {
+      string profile = "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\">" +
+        "<name>symelia WLAN A1-adhoc</name><SSIDConfig><SSID><name>symelia WLAN A1</name></SSID></SSIDConfig>" +
+        "<connectionType>IBSS</connectionType><MSM><security><sharedKey><keyMaterial>1234567890</keyMaterial></sharedKey></security></MSM></WLANProfile>";
+
+      Assert.Equal("symelia WLAN A1-adhoc", profile.GetXmlElement("name"));
+      Assert.Equal("symelia WLAN A1", profile.GetXmlElement("SSID", "name"));
+      Assert.Equal("1234567890", profile.GetXmlElement("keyMaterial"));
+      Assert.Equal("", profile.GetXmlElement("connectionMode"));
+      Assert.Equal("", profile.GetXmlElement("SSIDConfig", "keyMaterial"));
+    }
+
+    [Fact]
+    public void KeyCodingIsSymmetricAndPrintable()
+    {
+      string ssid = "symelia WLAN B8191 ~";
+      string coded = ssid.CodeOrDecodeString20To7E(8191);
+
+      Assert.NotEqual(ssid, coded);
+      Assert.All(coded, c => Assert.InRange(c, ' ', '~'));
+      Assert.Equal(ssid, coded.CodeOrDecodeString20To7E(8191));
+      Assert.NotEqual(coded, ssid.CodeOrDecodeString20To7E(8190));
+      Assert.Equal("417E20", "A~ ".ToHexString(string.Empty));
+      Assert.Equal("41-7E", "A~".ToHexString("-"));
+    }
+  }
 }
