@@ -128,6 +128,11 @@ namespace galbeZo
     {
       try
       {
+        // A command queued before the window closed finds Main shut down.
+        if (Stopped)
+        {
+          return "ERROR closed";
+        }
         string lCommand = aArgs.Length > 0 ? aArgs[0] : "";
         if (lCommand == "frequency_set" ? aArgs.Length != 2 : aArgs.Length != 1)
         {
@@ -135,9 +140,18 @@ namespace galbeZo
         }
         switch (lCommand)
         {
+          // As the menu offers them: start drops a running recording, stop fetches lost frames again.
           case "start":
+            if (Window.Main.RecMode == TMode.Aufnahme)
+            {
+              return "ERROR recording; stop first";
+            }
             return Window.Start() ? "OK" : "ERROR Not found.";
           case "stop":
+            if (Window.Main.RecMode != TMode.Aufnahme)
+            {
+              return "ERROR not recording";
+            }
             Window.Main.Stop();
             return "OK";
           case "info":

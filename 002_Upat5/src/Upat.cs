@@ -26,14 +26,8 @@ namespace Upat5
     /// A frame is accepted when its timestamp lies between now minus TSDataValidBackward and now
     /// plus TSDataValidForward; buffered frames older than now minus TSDataValidBackward are dropped.
     /// </summary>
-    protected TimeSpan TSDataValidBackward { get; set; }
-    protected TimeSpan TSDataValidForward { get; set; }
-
-    public Upat()
-    {
-      TSDataValidBackward = TimeSpan.FromSeconds(2);
-      TSDataValidForward = TimeSpan.FromSeconds(1);
-    }
+    protected readonly TimeSpan TSDataValidBackward = TimeSpan.FromSeconds(2);
+    protected readonly TimeSpan TSDataValidForward = TimeSpan.FromSeconds(1);
 
     /// <summary>
     /// Raises DSNewData. From another thread it is queued on the SynchronizingObject's thread and
