@@ -201,4 +201,34 @@ namespace Tests
       Assert.Equal("41-7E", "A~".ToHexString("-"));
     }
   }
+
+  public class UPBytesTests
+  {
+    [Fact]
+    public void LittleEndianValuesAnsiTextAndArrays()
+    {
+      byte[] data = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x88, 0x34, 0x12 };
+      Assert.Equal(unchecked((long)0x8807060504030201), UP.ByteArrayToInt64(data, 0));
+      Assert.Equal((ushort)0x1234, data.ByteArrayToUInt16(8));
+      UP.UInt16ToByteArray(0xBEEF, data, 1);
+      Assert.Equal(new byte[] { 0x01, 0xEF, 0xBE }, new[] { data[0], data[1], data[2] });
+
+      // an error quit: Windows-1252 text up to the first NUL
+      byte[] text = { 0xFF, 0xFF, (byte)'F', 0xE4, (byte)'h', (byte)'l', 0, (byte)'x' };
+      Assert.Equal("Fähl", UP.ByteArrayToStringAnsiWesternEurope(text, 2));
+      Assert.Equal("x", UP.ByteArrayToStringAnsiWesternEurope(text, 7));
+
+      float first, second;
+      UP.DoubleToTwoSingle(UP.TwoSingleToDouble(1.5f, -2.25f), out first, out second);
+      Assert.Equal(1.5f, first);
+      Assert.Equal(-2.25f, second);
+
+      int[] grown = null;
+      UP.ResizeArray(ref grown, 2);
+      Assert.Equal(new int[2], grown);
+      Assert.True(((byte[])null).CompareArray(null));
+      Assert.False(new byte[] { 1 }.CompareArray(null));
+      Assert.False(new short[] { 1, 2 }.CompareArray(new short[] { 1, 3 }));
+    }
+  }
 }
