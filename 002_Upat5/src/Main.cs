@@ -116,7 +116,7 @@ namespace Upat5
             Upat5OnlineMaxMessJeSec = frequency <= 100 ? frequency : 50;
             Upat5MessMaxMessJeSec = Upat5OnlineMaxMessJeSec * (frequency / Upat5OnlineMaxMessJeSec);
             // The device object derives the online/recording ratio from the online rate.
-            if (Upat5 != null) { Upat5.Upat5OnlineMaxMessJeSec = Upat5OnlineMaxMessJeSec; }
+            Upat5.Upat5OnlineMaxMessJeSec = Upat5OnlineMaxMessJeSec;
             // The buffer stays near 160000 frames whatever the rate. At 250/s that is 640 s; at
             // 75/s it is 2133 s and 159975 frames.
             MaxMessDauerInSec = 160000 / Upat5MessMaxMessJeSec;
