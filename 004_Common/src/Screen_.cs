@@ -58,7 +58,7 @@ namespace Common
       Rect lArea = FromWindow(aWindow).WorkingArea;
       lArea.Inflate(aTolerance, aTolerance);
 
-      if (aWindow.ResizeMode == ResizeMode.CanResize || aWindow.ResizeMode == ResizeMode.CanResizeWithGrip)
+      if (UP.CanWindowResize(aWindow))
       {
         if (!double.IsNaN(aWindow.Width) && aWindow.Width > lArea.Width)
         {
