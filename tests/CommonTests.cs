@@ -231,4 +231,61 @@ namespace Tests
       Assert.False(new short[] { 1, 2 }.CompareArray(new short[] { 1, 3 }));
     }
   }
+  public class AdoTblTests
+  {
+    /// <summary>
+    /// The smallest Ado in the place of Jet or Sql: tables live only in memory, an update accepts
+    /// the changes as a data adapter does.
+    /// </summary>
+    class MemoryAdo : Ado
+    {
+      public MemoryAdo() : base("Speicher", false, false, false, null) { }
+      protected override void ExceptionHandler(Exception aException) { throw aException; }
+      public override bool OpenDatabase() { return true; }
+      public override bool DeleteDatabase(int aTimeout) { return false; }
+      protected override DataTable GetSchemaTables() { return new DataTable(); }
+      protected override bool Update(AdoTbl aTbl, object aAdapter) { return _Update(aTbl); }
+      public override bool _Update(AdoTbl aTbl) { aTbl._dataTable.AcceptChanges(); return true; }
+      public override bool _Update(AdoTbl aTbl, string aColumnName) { return _Update(aTbl); }
+      public override bool _UpdateSchema(DataTable aTbl) { return true; }
+      protected override object FillDataset(string aTableName) { return null; }
+      protected override void CreateTable(string aTableName, Type aAdoTblType) { }
+      protected override void DropTable(string aTableName) { }
+      public override bool RenameColumn(string aTableName, string aOldColumnName, string aNewColumnName) { return false; }
+    }
+
+    [Fact]
+    public void RecordWithValuesFoundAfterDeleteAndNaNByIndex()
+    {
+      var table = new DataTable("Personen");
+      table.Columns.Add(AdoTblID.MDB_ID, typeof(int));
+      var persons = new AdoTblID(new MemoryAdo(), table, false, false, false, AdoTblID.AddRecordNewID.FirstFree, LogMode.StdLogFile);
+
+      Assert.True(persons.AddNewRecord(new NameValueStruct("Name", "Anna")));
+      Assert.True(persons.AddNewRecord(new NameValueStruct("Name", "Bob")));
+      Assert.Equal(2, persons.GetID());
+      Assert.Equal("Bob", persons.GetString("Name"));
+      Assert.True(persons.Update());
+
+      // the row before the match is deleted, not yet written
+      table.Rows[0].Delete();
+      Assert.True(persons.FindIDRecord(2));
+      Assert.Equal("Bob", persons.GetString("Name"));
+      Assert.False(persons.FindIDRecord(1));
+
+      Assert.True(persons.SetValueIdx("Kraft", 3, float.NaN));
+      Assert.True(float.IsNaN(persons.GetSingleIdx("Kraft", 3)));
+      Assert.True(persons.SetValueIdx("Weg", 3, double.NaN));
+      Assert.True(double.IsNaN(persons.GetDoubleIdx("Weg", 3)));
+    }
+
+    [Fact]
+    public void BlankJetDatabaseIsAResource()
+    {
+      // Jet writes it when it creates a new database
+      byte[] mdb = Res.Empty_mdb;
+      Assert.Equal(98304, mdb.Length);
+      Assert.Equal("Standard Jet DB", Encoding.ASCII.GetString(mdb, 4, 15));
+    }
+  }
 }

@@ -1009,7 +1009,8 @@ namespace Common
 
         public float GetSingleIdx(string aColumnName, int aIndex, float aDefault = 0f)
         {
-            return (float)_GetValue(StringAndIndex(aColumnName, aIndex), typeof(float), aDefault);
+            var rc = (float)_GetValue(StringAndIndex(aColumnName, aIndex), typeof(float), aDefault);
+            return rc == vbNoSingle ? float.NaN : rc;
         }
 
         /// <summary>
@@ -1047,7 +1048,8 @@ namespace Common
 
         public double GetDoubleIdx(string aColumnName, int aIndex, double aDefault = 0d)
         {
-            return (double)_GetValue(StringAndIndex(aColumnName, aIndex), typeof(double), aDefault);
+            var rc = (double)_GetValue(StringAndIndex(aColumnName, aIndex), typeof(double), aDefault);
+            return rc == vbNoDouble ? double.NaN : rc;
         }
 
         public byte[] GetByteArr(string aColumnName, byte[] aDefault)

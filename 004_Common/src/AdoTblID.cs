@@ -151,6 +151,15 @@ namespace Common
                 DataRow newRow = tbl.NewRow();
                 newRow[MDB_ID] = newId;
 
+                // Unknown columns are created on the fly, typed from the value, as in AdoTblGuid.
+                for (int i = 0; i < aArgs.Length; i++)
+                {
+                    if (!tbl.Columns.Contains(aArgs[i].ColumnName))
+                        AddColumn(aArgs[i].ColumnName, aArgs[i].Value.GetType());
+
+                    newRow[aArgs[i].ColumnName] = aArgs[i].Value;
+                }
+
                 // The new row is inserted before the first live row with a larger ID, which keeps
                 // the rows in ascending ID order when they already are.
                 int idx = -1;
@@ -203,6 +212,8 @@ namespace Common
                 int idCol = tbl.Columns.IndexOf(MDB_ID);
                 for (int i = 0; i < tbl.Rows.Count; i++)
                 {
+                    if (tbl.Rows[i].RowState == DataRowState.Deleted)
+                        continue;
                     if (aID == (int)tbl.Rows[i][idCol])
                     {
                         rowIdx = i;

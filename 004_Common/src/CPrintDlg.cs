@@ -69,9 +69,11 @@ namespace Common
         {
           // The saved width and height replace the capability entry here, so a size from an
           // earlier job that lies outside the capabilities still reaches the ticket as a custom
-          // size; PageMediaSizeName.Value is read without a HasValue check and throws when the
-          // name is null.
-          aTicket.PageMediaSize = new PageMediaSize(aSettings.PageMediaSizeName.Value, aSettings.Width.Value, aSettings.Height.Value);
+          // size; a custom paper without a name is built from width and height alone.
+          if (aSettings.PageMediaSizeName.HasValue)
+            aTicket.PageMediaSize = new PageMediaSize(aSettings.PageMediaSizeName.Value, aSettings.Width.Value, aSettings.Height.Value);
+          else
+            aTicket.PageMediaSize = new PageMediaSize(aSettings.Width.Value, aSettings.Height.Value);
         }
       }
       if (aSettings.PageOrientation.HasValue && aCapabilities.PageOrientationCapability.Contains(aSettings.PageOrientation.Value))
@@ -200,6 +202,9 @@ namespace Common
           {
             printTicket.OutputColor = aSettings.OutputColor;
           }
+          // The edited ticket becomes the queue's user ticket.
+          printQueue.UserPrintTicket = printTicket;
+          printQueue.Commit();
           return true;
         }
       }
@@ -464,12 +469,16 @@ namespace Common
       }
       ReadOnlyCollection<PageMediaSize> Y = Caps.PageMediaSizeCapability;
 
-      // A matching capability entry is found by comparing enum names as strings, but the match
-      // changes nothing, so the returned settings never carry a page size.
+      // The first capability entry whose name matches, compared as strings, gives the page size
+      // with its width and height.
       foreach (var y in Y)
       {
         if (y.PageMediaSizeName.ToString() == s)
         {
+          aPS.PageMediaSizeName = y.PageMediaSizeName;
+          aPS.Width = y.Width;
+          aPS.Height = y.Height;
+          break;
         }
       }
 

@@ -42,14 +42,52 @@ namespace Common
 
     /// <summary>
     /// Called once at start, on the main thread. aFlag2 and aFlag3 are taken for the caller's
-    /// sake: no member of the program reads them. Writes the start entry of the standard log file.
+    /// sake: no member of the program reads them. With aRunOnce, another running instance is
+    /// looked for first (RunOnceCheck). Writes the start entry of the standard log file and makes
+    /// sure the user settings file holds the section programSettings.
     /// </summary>
     public static void Init(bool aRunOnce, bool aFlag2, bool aFlag3, string aExceptionReceivingAddress, string aDefaultIniFile)
     {
       runOnce = aRunOnce;
       ExceptionReceivingAddress = aExceptionReceivingAddress ?? "";
       DefaultIniFile = aDefaultIniFile ?? "";
+      if (aRunOnce)
+      {
+        RunOnceCheck();
+      }
       CLogFile.Init();
+      AddProgramSettingsSection();
+    }
+
+    /// <summary>
+    /// The section of the user settings file in which WindowWk.WriteSetting and ReadSetting keep
+    /// their values.
+    /// </summary>
+    private const string ProgramSettingsSectionName = "programSettings";
+
+    /// <summary>
+    /// Adds the section programSettings to the user settings file when it is missing, as WindowWk
+    /// does for its own section.
+    /// </summary>
+    private static void AddProgramSettingsSection()
+    {
+      try
+      {
+        Configuration lConfig = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap
+        { ExeConfigFilename = UserSettingsFileName }, ConfigurationUserLevel.None);
+        if (lConfig.Sections[ProgramSettingsSectionName] == null)
+        {
+          AppSettingsSection lSection = new AppSettingsSection();
+          lSection.SectionInformation.AllowExeDefinition = ConfigurationAllowExeDefinition.MachineToLocalUser;
+          lSection.SectionInformation.RequirePermission = false;
+          lConfig.Sections.Add(ProgramSettingsSectionName, lSection);
+          lConfig.Save(ConfigurationSaveMode.Full);
+        }
+      }
+      catch (Exception lException)
+      {
+        ExceptionHandler(lException);
+      }
     }
 
     /// <summary>

@@ -317,9 +317,60 @@ namespace Common
       return false;
     }
 
+    /// <summary>
+    /// Extracts every entry of aZipFileName under aDestinationPath; the folders of the entry paths
+    /// are created. Returns the number of files written, 0 when the archive can't be opened.
+    /// </summary>
     public int ExtractFromzip(string aZipFileName, string aDestinationPath)
     {
-      return 0;
+      int count = 0;
+      var hUnzip = UnzipOpen(Path.GetFullPath(aZipFileName));
+      if (hUnzip != IntPtr.Zero)
+      {
+        try
+        {
+          int err = UnzipGoToFirstFile(hUnzip);
+          while (err == 0)
+          {
+            var fileInfo = new UnzipFileInfoS();
+            var szFilename = new StringBuilder(260);
+            var szExtra = new StringBuilder(260);
+            var szComment = new StringBuilder(260);
+            UnzipGetCurrentFileInfo(hUnzip, ref fileInfo, szFilename, szFilename.Capacity, szExtra,
+                                    szExtra.Capacity, szComment, szComment.Capacity);
+            string entryName = szFilename.ToString().Replace('/', Path.DirectorySeparatorChar);
+            string fileName = Path.Combine(aDestinationPath, entryName);
+            // An entry whose name ends with a separator is a folder.
+            if (entryName.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+              UP.CreateDirectory(fileName);
+            }
+            else if (UnzipOpenCurrentFile(hUnzip) == 0)
+            {
+              UP.CreateDirectoryForFileName(fileName);
+              int readBytes;
+              using (var aFile = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+              {
+                var buff = new byte[BufSize];
+                // The read call returns the bytes read, 0 at the end of the entry and a negative
+                // code on an error such as a CRC error.
+                while ((readBytes = UnzipReadCurrentFile(hUnzip, buff, BufSize)) > 0)
+                {
+                  aFile.Write(buff, 0, readBytes);
+                }
+              }
+              UnzipCloseCurrentFile(hUnzip);
+              if (readBytes == 0) count++;
+            }
+            err = UnzipGoToNextFile(hUnzip);
+          }
+        }
+        finally
+        {
+          UnzipClose(hUnzip);
+        }
+      }
+      return count;
     }
   }
 }

@@ -219,9 +219,9 @@ namespace Common
                     // search line from top
                     if (idx >= s)
                     {
-                        if (idx >= UP.NewLine.Length)
+                        if (idx > 0)
                         {
-                            if (org.Substring(idx - UP.NewLine.Length, UP.NewLine.Length) != UP.NewLine)
+                            if (idx < UP.NewLine.Length || org.Substring(idx - UP.NewLine.Length, UP.NewLine.Length) != UP.NewLine)
                             {
                                 // Not a line start: continue the search one character later.
                                 s = idx + 1;
