@@ -121,8 +121,9 @@ namespace Upat5
             // 75/s it is 2133 s and 159975 frames.
             MaxMessDauerInSec = 160000 / Upat5MessMaxMessJeSec;
             MWFFArrMaxMessIdx = MaxMessDauerInSec * Upat5MessMaxMessJeSec;
-            // Any previous recording is dropped, because aPreserve is false.
+            // Any previous recording is dropped, because aPreserve is false, and with it its length.
             Messung.ReDimMWFF(MWFFArrMaxMessIdx, false);
+            Messung.MWFFArrLastIdx = CMessung.IdxNoVal;
             TimeDiffJeMessMs = 1000f / Upat5MessMaxMessJeSec;
         }
 

@@ -3126,8 +3126,14 @@ namespace Upat5
 			Int32 subnetNumber = 0;
 			string wlanPnpInstanceID = null;
 			string wlanInterfaceName = null;
+			// With the hosted network the search already writes its choice into the properties, so
+			// it is compared against the values held before it.
+			ENetClass netClassBefore = this.NetClass;
+			Int32 subnetNumberBefore = this.SubnetNumber;
+			string wlanPnpInstanceIDBefore = this.WlanPnpInstanceId;
+			string wlanInterfaceNameBefore = this.WlanInterfaceName;
 			if (Symelia_WLAN_SelectAndConfig(ref netClass, ref subnetNumber, ref wlanPnpInstanceID, ref wlanInterfaceName, aErrorHinweis))
-				if (this.NetClass != netClass || this.SubnetNumber != subnetNumber || this.WlanPnpInstanceId != wlanPnpInstanceID || this.WlanInterfaceName != wlanInterfaceName)
+				if (netClassBefore != netClass || subnetNumberBefore != subnetNumber || wlanPnpInstanceIDBefore != wlanPnpInstanceID || wlanInterfaceNameBefore != wlanInterfaceName)
 				{
 					this.NetClass = netClass;
 					this.SubnetNumber = subnetNumber;
