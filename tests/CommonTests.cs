@@ -231,6 +231,7 @@ namespace Tests
       Assert.False(new short[] { 1, 2 }.CompareArray(new short[] { 1, 3 }));
     }
   }
+
   public class AdoTblTests
   {
     /// <summary>
