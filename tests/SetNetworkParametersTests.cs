@@ -39,8 +39,9 @@ namespace Tests
       string guid = "{" + Guid.NewGuid() + "}";
       string output = Run("Guid=" + guid + "\nIPAddress=10.222.0.9\nSubnetMask=255.255.255.248\nRestartNetAdapterName=Bob's WLAN\n");
 
-      Assert.Equal("10.222.0.9", Registry.GetValue(InterfacesKey + guid, "IPAddress", null));
-      Assert.Equal("255.255.255.248", Registry.GetValue(InterfacesKey + guid, "SubnetMask", null));
+      // TCP/IP reads both as multi-string values.
+      Assert.Equal(new[] { "10.222.0.9" }, (string[])Registry.GetValue(InterfacesKey + guid, "IPAddress", null));
+      Assert.Equal(new[] { "255.255.255.248" }, (string[])Registry.GetValue(InterfacesKey + guid, "SubnetMask", null));
       Assert.Contains("Restart-NetAdapter: Bob's WLAN", output);
       Assert.Contains("-> erfolgreich", output);
     }

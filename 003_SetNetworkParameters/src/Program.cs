@@ -57,11 +57,11 @@ namespace SetNetworkParameters
                 !string.IsNullOrWhiteSpace(subnetMask)) 
             {
               System.Console.WriteLine("Alle Parameter gefunden.");
-              // Registry.SetValue creates the interface key if it is missing and stores a string
-              // value. This needs write access to HKEY_LOCAL_MACHINE, otherwise the outer catch
-              // reports the exception.
-              Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\" + guid, "IPAddress", ipAddress);
-              Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\" + guid, "SubnetMask", subnetMask);
+              // Registry.SetValue creates the interface key if it is missing and stores a
+              // multi-string value, the type TCP/IP reads these two from. This needs write access to
+              // HKEY_LOCAL_MACHINE, otherwise the outer catch reports the exception.
+              Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\" + guid, "IPAddress", new string[] { ipAddress }, RegistryValueKind.MultiString);
+              Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\ControlSet001\Services\Tcpip\Parameters\Interfaces\" + guid, "SubnetMask", new string[] { subnetMask }, RegistryValueKind.MultiString);
               System.Console.WriteLine("Parameter -> Registry erfolgreich:");
               System.Console.WriteLine(" HKEY_LOCAL_MACHINE\\SYSTEM\\ControlSet001\\Services\\Tcpip\\Parameters\\Interfaces\\" + guid + "  IPAddress=" + ipAddress);
               System.Console.WriteLine(" HKEY_LOCAL_MACHINE\\SYSTEM\\ControlSet001\\Services\\Tcpip\\Parameters\\Interfaces\\" + guid + "  SubnetMask=" + subnetMask);
@@ -129,9 +129,10 @@ namespace SetNetworkParameters
           return (process.ExitCode == 0);
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
-        // If the process cannot be started, this returns false and aOutput stays null.
+        // If the process cannot be started, this returns false and aOutput holds the reason.
+        aOutput = ex.Message;
         return false;
       }
     }
