@@ -1,4 +1,7 @@
+using System;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Upat5;
 using Xunit;
 
@@ -197,6 +200,50 @@ namespace Tests
       Assert.Equal(15f, messung.MWFFArr[1].DuSchni[0]);
       Assert.Equal(0f, messung.MWFFArr[1].DuSchni[1]);
       Assert.Equal(0f, messung.MWFFArr[0].DuSchni[0]);
+    }
+  }
+
+  public class PlayBackTests
+  {
+    static object Call(Upat5WLAN aUpat5, string aMethod, params object[] aArgs)
+    {
+      return typeof(Upat5WLAN).GetMethod(aMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(aUpat5, aArgs);
+    }
+
+    static void Set(Upat5WLAN aUpat5, string aField, object aValue)
+    {
+      typeof(Upat5WLAN).GetField(aField, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(aUpat5, aValue);
+    }
+
+    [Fact]
+    public void PlayBackFrameBeforeAnyOnlineMeasurement()
+    {
+      // the constructors need a window, so the fields they set are set here
+      var upat5 = (Upat5WLAN)FormatterServices.GetUninitializedObject(typeof(Upat5WLAN));
+      Set(upat5, "UpatMaxAnz", 2);
+      Set(upat5, "SensorAnz", 240);
+      Set(upat5, "Subnet", new Upat5WLAN.CSubnet8());
+      var frames = new CMWFF[3];
+      for (int i = 0; i < frames.Length; i++)
+      {
+        frames[i] = new CMWFF(2, 240);
+      }
+      frames[0].TimeStamp = new DateTime(2024, 1, 1);
+      TimeSpan cycle = TimeSpan.FromMilliseconds(10);
+      DateTime first = frames[0].TimeStamp + cycle;
+
+      // no device answers the request here; it is armed as while the request waits for the quit
+      Assert.False(upat5.SendMeasurementData(frames, SensorSet.Links, first, cycle, new byte[] { 1 }));
+      Call(upat5, "SetPlayBack", frames, SensorSet.Links);
+
+      // the device's frame for slot 1: timestamp, 2 bytes, 240 values of 0
+      byte[] payload = new byte[10 + 360];
+      BitConverter.GetBytes(first.Ticks).CopyTo(payload, 0);
+      Call(upat5, "AddMeasurementData", SensorSet.Links, payload, 0, payload.Length, true, TMeasurementDataMode.PlayBack);
+
+      Assert.True(frames[1].HasMW[0]);
+      Assert.True(frames[1].IsPlayBack[0]);
+      Assert.Equal(first, frames[1].TimeStamp);
     }
   }
 }

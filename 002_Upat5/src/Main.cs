@@ -248,14 +248,14 @@ namespace Upat5
             Upat5_DSNewData_IsIn = true;
             try
             {
+                if (RecMode == TMode.None && aRecording == false)
+                {
+                    Messung.ClearNotLivingUpats(Upat5.LivingUpats);
+                }
                 if (RecMode != TMode.Aufnahme)
                 {
                     aDSData = null;
                     return;
-                }
-                if (RecMode == TMode.None && aRecording == false)
-                {
-                    Messung.ClearNotLivingUpats(Upat5.LivingUpats);
                 }
                 if (RecMode == TMode.Aufnahme && aRecording)
                 {
@@ -323,7 +323,7 @@ namespace Upat5
 
         /// <summary>
         /// The sensor side is taken from the device only when not recording, so an ongoing
-        /// recording keeps its layout.
+        /// recording keeps its layout and goes on.
         /// </summary>
         private void upat5_UpatRegistration(SensorSet aSensorSet)
         {
@@ -348,8 +348,11 @@ namespace Upat5
                     UP.BenutzerHinweis(String.Format("Fehler UPAT5-{0}: MaxDruck={1}N/cm²; das Programm ist aber für {2}N/cm² ausgelegt.", aSensorSet, maxDruck, MaxDruck));
                 }
                 Messung.SohlenGroessen[(Int32)aSensorSet] = (Upat5.ConfigInfo[(Int32)aSensorSet] == null ? 0 : Upat5.ConfigInfo[(Int32)aSensorSet].Fixed.SensorSize);
-                RecMode = TMode.Stop;
-                Measurement(TMeasurementMode.Online);
+                if (RecMode != TMode.Aufnahme)
+                {
+                    RecMode = TMode.Stop;
+                    Measurement(TMeasurementMode.Online);
+                }
                 if (DisableEnableMenuItem != null)
                 {
                     DisableEnableMenuItem();

@@ -1003,6 +1003,8 @@ namespace Upat5
 						WlanClient.HostedNetwork.Stop();
 			if (!RestartSymelia)
 				CloseWirelessHostedNetworkUWP(0);
+			NetworkChange.NetworkAddressChanged -= NetworkChange_NetworkAddressChanged;
+			NetworkChange.NetworkAvailabilityChanged -= NetworkChange_NetworkAvailabilityChanged;
 		}
 
 		public void SendWirelessHostedNetworkUWPsymeliaHandle(IntPtr aSymeliaHandle)
@@ -1987,7 +1989,8 @@ namespace Upat5
 						Boolean bOK = false;
 
 						if (PH.ID == 0 && (PH.PartNo & 0x7FFFFFFF) == 0)
-							DataSet[(int)sNo].Clear();
+							lock (DataSet)
+								DataSet[(int)sNo].Clear();
 						if (PH.PartNo == PartNoZeroAndOnly | bLastPart)
 							bOK = DataSetProcessing(sNo, aRemoteEndPoint, PH, aPacket, PacketHeadSize, aPacket.Length - PacketFrameSize, aDSNewDataEvent);
 						else
@@ -2574,6 +2577,8 @@ namespace Upat5
 			Array.Copy(BitConverter.GetBytes(aTimeStampFirst.Ticks), 0, D, 2, 8);
 			Array.Copy(BitConverter.GetBytes(aTimeSpan.Ticks), 0, D, 10, 8);
 			Array.Copy(aBitmap, 0, D, 18, Idx + 1);
+			// the frames sent back lie on this grid, by which AddMeasurementData checks and places them
+			MeasurementTimeSpan_µs = (Int32)(aTimeSpan.Ticks / UP.TimeSpan_TicksPerMicrosecond);
 			SetPlayBack(aMWFFArr, aSensorSet);
 			if (SendData(aSensorSet, ETyp.MeasurementData_1B_SendOnly, D, true, true, @"MeasurementData_1B_SendOnly"))
 			{
@@ -3116,7 +3121,8 @@ namespace Upat5
 						}
 						break;
 					case TWlanMode.InfraViaHostedNetwork:
-						WlanClient.HostedNetwork.Stop();
+						if (WlanClient.HostedNetwork != null)
+							WlanClient.HostedNetwork.Stop();
 						break;
 					case TWlanMode.InfraViaMicrosoftWiFiDirectVirtualAdapter:
 						CloseWirelessHostedNetworkUWP(0);
