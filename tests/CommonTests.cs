@@ -78,6 +78,16 @@ namespace Tests
       back.FromByteArray(bytes, 0, 0, 3);
       Assert.Equal(values, back);
     }
+
+    [Fact]
+    public void IsBetweenOnBytesIncludesTheBounds()
+    {
+      // byte.CompareTo gives the difference, not -1, 0 or 1
+      Assert.False(((byte)10).IsBetween((byte)1, (byte)5));
+      Assert.False(((byte)0).IsBetween((byte)5, (byte)1));
+      Assert.True(((byte)3).IsBetween((byte)5, (byte)1));
+      Assert.True(((byte)5).IsBetween((byte)1, (byte)5));
+    }
   }
 
   public class DataRowHelperTests
@@ -278,6 +288,30 @@ namespace Tests
       Assert.True(float.IsNaN(persons.GetSingleIdx("Kraft", 3)));
       Assert.True(persons.SetValueIdx("Weg", 3, double.NaN));
       Assert.True(double.IsNaN(persons.GetDoubleIdx("Weg", 3)));
+    }
+
+    [Fact]
+    public void FirstFreeIdAfterDeleteAndCopyWithTextGuid()
+    {
+      var table = new DataTable("Geraete");
+      table.Columns.Add(AdoTblID.MDB_ID, typeof(int));
+      table.Columns.Add("GUID", typeof(string));
+      var devices = new AdoTblID(new MemoryAdo(), table, false, false, false, AdoTblID.AddRecordNewID.FirstFree, LogMode.StdLogFile);
+
+      Assert.True(devices.AddNewRecord());
+      Assert.True(devices.AddNewRecord());
+      Assert.True(devices.Update());
+      // ID 2 is deleted, not yet written: ID 1 stays taken
+      table.Rows[1].Delete();
+      Assert.True(devices.AddNewRecord());
+      Assert.Equal(2, devices.GetID());
+
+      string guid = Guid.NewGuid().ToString();
+      Assert.True(devices.FindIDRecord(1));
+      Assert.True(devices.SetValue("GUID", guid));
+      Assert.True(devices.CopyRecord(devices, AdoTblID.MDB_ID));
+      Assert.Equal(3, devices.GetID());
+      Assert.Equal(guid, devices.GetString("GUID"));
     }
 
     [Fact]

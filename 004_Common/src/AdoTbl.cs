@@ -608,9 +608,10 @@ namespace Common
                             if (!Convert.IsDBNull(aValue))
                             {
                                 // A text value in a "GUID" column is converted to Guid to match a
-                                // Guid-typed target column. This throws if the text cannot be
-                                // parsed.
-                                if (clm.ColumnName == "GUID" && aValue.GetType() == Ado.typeString)
+                                // Guid-typed (or missing) target column; a text-typed target
+                                // column keeps the text. This throws if the text cannot be parsed.
+                                if (clm.ColumnName == "GUID" && aValue.GetType() == Ado.typeString
+                                    && tbl.Columns[aColumnName]?.DataType != Ado.typeString)
                                     aValue = new Guid(aValue.ToString());
 
                                 // Columns missing in the target are created with the source

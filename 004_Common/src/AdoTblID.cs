@@ -111,7 +111,10 @@ namespace Common
                     {
                         // Each consecutive ID pushes the candidate up; at the first gap the
                         // candidate is kept if it already lies above the floor, otherwise the
-                        // search restarts after i.
+                        // search restarts after i. The -1 entries of deleted rows lie below
+                        // the candidate and are passed over.
+                        if (i < newId)
+                            continue;
                         if (i == newId)
                         {
                             newId++;

@@ -138,7 +138,7 @@ namespace Common
           // Any mode not handled above is cast directly, so FileModeEx values must match FileMode
           // numbers.
           if (FileModeEx == FileModeEx.CreateNewQuestion)
-            aOutFileMode = FileMode.Truncate;
+            aOutFileMode = FileMode.CreateNew;
           else
             aOutFileMode = (FileMode) FileModeEx;
           return true;

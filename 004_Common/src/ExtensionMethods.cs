@@ -294,7 +294,7 @@ namespace Common
       }
       else
       {
-        return aItem.CompareTo(aOne) != aItem.CompareTo(aTwo);
+        return Math.Sign(aItem.CompareTo(aOne)) != Math.Sign(aItem.CompareTo(aTwo));
       }
     }
     #endregion

@@ -951,8 +951,8 @@ namespace Common
 
             try
             {
-                // The schema rows are read once before the retry loop. After a compaction the same
-                // list is used again.
+                // The schema rows are read before the retry loop, and again after a compaction,
+                // because the failed pass may already have dropped or added columns.
                 lColumns = Con.GetSchema("COLUMNS", new String[] { null, null, aTbl.TableName });
 
                 while (true)
@@ -1049,6 +1049,7 @@ namespace Common
                             CompactJustDone = true;
                             UP.DbgView("Jet._OleDbUpdateSchema: {0}; -> CompactDatabase gestartet.", lE.Message);
                             CompactDatabase(true);
+                            lColumns = Con.GetSchema("COLUMNS", new String[] { null, null, aTbl.TableName });
                             continue;
                         }
                         else

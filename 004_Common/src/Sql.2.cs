@@ -99,9 +99,9 @@ namespace Common
         }
 
         /// <summary>
-        /// Sets the transaction on every command in the non-public "CommandCollection" and then
-        /// points the adapter at the transaction's connection, so commands and connection always
-        /// match.
+        /// Sets the transaction on every command in the non-public "CommandCollection" and on the
+        /// insert, update and delete commands of the non-public "Adapter", then points the adapter
+        /// at the transaction's connection, so commands and connection always match.
         /// </summary>
         public static void SetTransaction(object tableAdapter, SqlTransaction transaction)
         {
@@ -114,6 +114,14 @@ namespace Common
             foreach (SqlCommand command in commandCollection)
             {
                 command.Transaction = transaction;
+            }
+            SqlDataAdapter adapter = (SqlDataAdapter)tableAdapterType.GetProperty(
+                "Adapter",
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(
+                tableAdapter, null);
+            foreach (SqlCommand command in new[] { adapter.InsertCommand, adapter.UpdateCommand, adapter.DeleteCommand })
+            {
+                if (command != null) command.Transaction = transaction;
             }
             SetConnection(tableAdapter, transaction.Connection);
         }

@@ -85,8 +85,8 @@ namespace Common
     }
 
     /// <summary>
-    /// Rebuilds states bottom-up from the leaves. A break on mixed skips the remaining children, so
-    /// their own subtrees are not recomputed in that pass.
+    /// Rebuilds states bottom-up from the leaves. A mixed result does not end the loop, so the
+    /// remaining children's subtrees are recomputed in the same pass.
     /// </summary>
     public bool? HandleIsCheckedFromEndpoints()
     {
@@ -102,7 +102,7 @@ namespace Common
           {
             IsChecked = null;
             Mixed = true;
-            break;
+            continue;
           }
           else if (IsCheckedChild == true)
           {
@@ -111,7 +111,7 @@ namespace Common
             {
               IsChecked = null;
               Mixed = true;
-              break;
+              continue;
             }
           }
           else
@@ -121,7 +121,7 @@ namespace Common
             {
               IsChecked = null;
               Mixed = true;
-              break;
+              continue;
             }
           }
         }

@@ -1369,9 +1369,10 @@ namespace Common
                 ControlsChangeEvent();
             }
 
-            // Each call makes a new 1 ms polling timer, and OnClosed stops only the most recent
-            // one.
-            ccTimer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, 1), DispatcherPriority.Background, ccTimer_Tick, Dispatcher);
+            // The 1 ms polling timer is made by the first call only; later calls reuse it, and
+            // OnClosed stops it.
+            if (ccTimer == null)
+                ccTimer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, 1), DispatcherPriority.Background, ccTimer_Tick, Dispatcher);
         }
 
         public void IsControlsChangedReset()

@@ -257,6 +257,17 @@ namespace Common
               File.Delete(tmpFileName);
             }
           }
+          else
+          {
+            // The old entries can't be read, so the open fails rather than drop them.
+            CloseZip();
+          }
+        }
+        // On failure the old archive gets its name back.
+        if (HZip == IntPtr.Zero)
+        {
+          File.Delete(zipFileName);
+          File.Move(tmpFileName, zipFileName);
         }
       }
       else
