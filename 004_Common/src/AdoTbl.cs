@@ -1644,7 +1644,7 @@ namespace Common
         /// </summary>
         public void InconsistenceException(string aFormat, object aArg0)
         {
-            GenerateInconsistenceException(string.Format(string.Format(aFormat, aArg0)));
+            GenerateInconsistenceException(string.Format(aFormat, aArg0));
         }
 
         /// <summary>

@@ -138,9 +138,9 @@ namespace Common
         {
             try
             {
-                // With MustHaveARecord, the last row may not be deleted; Rows.Count includes rows
-                // already marked deleted, so this only applies when one row object remains.
-                if (MustHaveARecord && tbl.Rows.Count == 1)
+                // With MustHaveARecord, the last row may not be deleted; RecordCount leaves out
+                // rows already marked deleted.
+                if (MustHaveARecord && RecordCount == 1)
                 {
                     throw new ProgrammersException("Der letzte Record dieser Tabelle darf nicht gelöscht werden.");
                 }

@@ -151,8 +151,8 @@ namespace Common
     }
 
     /// <summary>
-    /// Compares position with length, so it suits seekable streams; on error it returns false,
-    /// which a read loop would treat as not yet at the end.
+    /// Compares position with length, so it suits seekable streams; on error, or without a stream,
+    /// it returns true, so a read loop stops.
     /// </summary>
     public virtual bool EOF
     {
@@ -165,7 +165,7 @@ namespace Common
         catch (Exception e)
         {
           LogError(e);
-          return false;
+          return true;
         }
       }
     }

@@ -143,8 +143,8 @@ public class CLogFile: CTextFileWrite {    //Thread safe Version!!
       FileName = FileNameRoot + String.Format("{0:D2}{1:D2}.txt", dt.Year - 2000, dt.Month);   // checked
       // The mutex is named after the full monthly file name with backslashes replaced, so every
       // process writing the same month's file serializes on it; backslashes are not allowed in
-      // mutex names.
-      Mutex mutex = new Mutex(false, FileName.Replace(@"\", "_"));
+      // mutex names. The handle is disposed on leaving this block.
+      using Mutex mutex = new Mutex(false, FileName.Replace(@"\", "_"));
       mutex.WaitOne();
       try {
         if (Open()) {

@@ -240,13 +240,26 @@ namespace Common
         MyPrintDilaog.PrintQueue = MyPrintQueue;
 
         // The default ticket is cloned so the saved settings change only this dialog's ticket, not
-        // the queue's default.
-        PrintTicket ticket = MyPrintQueue.DefaultPrintTicket.Clone();
-        PrintCapabilities Caps = MyPrintQueue.GetPrintCapabilities();
+        // the queue's default. A driver without a default ticket is reported, and the dialog then
+        // starts with its own ticket, without the saved settings.
+        PrintTicket ticket = null;
+        try
+        {
+          ticket = MyPrintQueue.DefaultPrintTicket.Clone();
+        }
+        catch (Exception ex)
+        {
+          UP.BenutzerHinweis(Res.Der_Druckertreiber_für_den_Drucker_x_liefert_kein_DefaultPrintTicket_usw, MyPrintQueue.Name);
+          UP.LogError(LogMode.StdLogFile, ex.Message);
+        }
+        if (ticket != null)
+        {
+          PrintCapabilities Caps = MyPrintQueue.GetPrintCapabilities();
 
-        PrinterSettingsToPrintTicket(aSettings, ticket, Caps);
+          PrinterSettingsToPrintTicket(aSettings, ticket, Caps);
 
-        MyPrintDilaog.PrintTicket = ticket;
+          MyPrintDilaog.PrintTicket = ticket;
+        }
       }
       else // DefaultDrucker
       {

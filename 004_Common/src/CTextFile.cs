@@ -86,8 +86,9 @@ namespace Common
                 }
                 catch (Exception e)
                 {
+                    // An error or a closed reader counts as the end, so read loops stop.
                     LogError(e);
-                    return false;
+                    return true;
                 }
             }
         }

@@ -409,7 +409,8 @@ namespace Common
 
     public static double GetMaxFontSize(this Label aLabel)
     {
-      return GetMaxFontSize(aLabel, aLabel.Content as string);
+      // Content that is no string is measured by its text form, no content as empty text.
+      return GetMaxFontSize(aLabel, aLabel.Content?.ToString() ?? string.Empty);
     }
 
     public static void SetMaxFontSize(this Label aLabel)

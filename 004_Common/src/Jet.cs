@@ -333,6 +333,7 @@ namespace Common
                         con.Close();
                     }
 
+                    object objJRO = null;
                     try
                     {
                         // The temporary file sits next to the database under a fixed name, and any
@@ -342,7 +343,7 @@ namespace Common
                         {
                             File.Delete(s);
                         }
-                        object objJRO = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
+                        objJRO = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
                         // The source uses the current connection string, including its share mode.
                         // The target is created as a Jet 4 file (Engine Type=5).
                         object[] oParams = new object[] { ConnectionString, String.Format("Provider={0};Data Source={1};Jet OLEDB:Engine Type=5", s_Jet4Provider, s) };
@@ -351,14 +352,17 @@ namespace Common
                         // If compaction throws, the original stays in place.
                         File.Delete(PathAndFileName);
                         File.Move(s, PathAndFileName);
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(objJRO);
-                        objJRO = null;
 
                         UP.SetApplReg("CompactDatabase", PathAndFileName, 20);
                         return true;
                     }
                     finally
                     {
+                        // The engine object is released also when compaction, delete or move throws.
+                        if (objJRO != null)
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(objJRO);
+                        }
                         if (lConOpen)
                         {
                             OpenDatabase();
@@ -459,12 +463,13 @@ namespace Common
         private String DataTypeToMdbTypeString(Type aType)
         {
 
-            // Anything not listed, such as byte arrays, maps to IMAGE.
+            // Anything not listed, such as byte arrays, maps to IMAGE. Jet 4 has no 64-bit
+            // integer; DECIMAL(19,0) holds every Int64 value (and reads back as Decimal).
             if (aType == Type.GetType("System.String")) return "MEMO";
             else if (aType == Type.GetType("System.Byte")) return "BYTE";
             else if (aType == Type.GetType("System.Int16")) return "INTEGER2";
             else if (aType == Type.GetType("System.Int32")) return "INTEGER4";
-            else if (aType == Type.GetType("System.Int64")) return "INTEGER8";
+            else if (aType == Type.GetType("System.Int64")) return "DECIMAL(19,0)";
             else if (aType == Type.GetType("System.Single")) return "SINGLE";
             else if (aType == Type.GetType("System.Double")) return "DOUBLE";
             else if (aType == Type.GetType("System.Boolean")) return "YESNO";

@@ -271,6 +271,9 @@ namespace Common
 			if (IsRunning)
 				return;
 
+			// Set before timeSetEvent: a one-shot timer may fire, and its callback call Stop,
+			// before timeSetEvent returns.
+			IsRunning = true;
 
 			if (Mode == TimerMode.Periodic)
 				timerID = timeSetEvent(Interval, 1, timeProcPeriodic, 0, (int) Mode | 0x00000100); // (int) TIME_KILL_SYNCHRONOUS
@@ -280,8 +283,6 @@ namespace Common
 			// timeSetEvent returns the new timer id, and 0 means it failed.
 			if (timerID != TIMERR_NOERROR)
 			{
-				IsRunning = true;
-
 				// raise started event
 				if (synchronizingObject != null)
 				{
@@ -293,7 +294,10 @@ namespace Common
 				stopwatch.Start();
 			}
 			else
+			{
+				IsRunning = false;
 				throw new TimerStartException("Unable to start MMTimer.");
+			}
 		}
 
 		/// <summary>

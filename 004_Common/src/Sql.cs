@@ -1538,10 +1538,10 @@ WHERE [{1}] = '{{{2}}}'", MDB_FileStream, "GUID", aGuid));
 
                 bool RetVal = true;
 
-                // Both lists are split on spaces. A null list throws here, even when the other
-                // list is not empty and passed the check above.
-                string[] FilestreamObjectGuidsSrc = aSrcGuids.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                string[] FilestreamObjectGuidsDst = aDstGuids.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                // Both lists are split on spaces; a null list counts as empty when the other list
+                // passed the check above.
+                string[] FilestreamObjectGuidsSrc = (aSrcGuids ?? string.Empty).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] FilestreamObjectGuidsDst = (aDstGuids ?? string.Empty).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // Alle Guids des Source durchgehen; die in beiden vorhandenen werden aktualisiert und danach aus den Listen entfernt
                 for (int i = 0; i < FilestreamObjectGuidsSrc.Length; i++)
@@ -1757,7 +1757,8 @@ FROM [{4}]", "GUID", FS_Id, FS_Name, FS_FileLength, MDB_FileStream));
         private Type SqlTypeStringToDataType(string aSqlTypeString)
         {
             // INFORMATION_SCHEMA DATA_TYPE carries no length or precision, so the entries with
-            // "(max)" or "(7)" only match strings built elsewhere.
+            // "(max)" or "(7)" only match strings built elsewhere, and the bare names match the
+            // schema.
             switch (aSqlTypeString.ToLower())
             {
                 case "nvarchar(max)": return typeof(string);
@@ -1770,8 +1771,10 @@ FROM [{4}]", "GUID", FS_Id, FS_Name, FS_FileLength, MDB_FileStream));
                 case "float": return typeof(double);
                 case "bit": return typeof(bool);
                 case "datetime2(7)": return typeof(DateTime);
+                case "datetime2": return typeof(DateTime);
                 case "uniqueidentifier": return typeof(Guid);
                 case "varbinary(max)": return typeof(byte[]);
+                case "varbinary": return typeof(byte[]);
                 default: return null;
             }
         }

@@ -181,11 +181,12 @@ namespace Common
     }
 
     /// <summary>
-    /// Returns true when a writable archive handle was obtained; any handle already open is closed
-    /// first.
+    /// Returns true when a writable archive handle was obtained and every kept entry was copied in
+    /// full; any handle already open is closed first.
     /// </summary>
     public bool OpenZip()
     {
+      bool allCopied = true;
       CloseZip();
       string zipFileName = Path.GetFullPath(ZipFileName);
       // The native open call with 0 creates a new archive, so existing entries are carried over by
@@ -236,15 +237,19 @@ namespace Common
                   var buff = new byte[BufSize];
                   int toDoBytes = fileInfo.uncompressed_size;
                   // Copies in chunks of at most BufSize bytes; for example, 70000 bytes gives
-                  // 32768, 32768 and 4464. An empty entry runs once with a count of zero.
+                  // 32768, 32768 and 4464. An empty entry runs once with a count of zero. A failed
+                  // or short read, or a failed write, ends the entry and makes OpenZip return false.
                   do
                   {
                     int chunkBytes = (toDoBytes > BufSize) ? BufSize : toDoBytes;
                     err = UnzipReadCurrentFile(hUnzip, buff, chunkBytes);
                     if (err == chunkBytes)
                       err = ZipWriteInFileInZip(HZip, buff, chunkBytes);
+                    else
+                      err = (int) ErrorCode.Error;
                     toDoBytes -= chunkBytes;
-                  } while (toDoBytes > 0);
+                  } while (toDoBytes > 0 && err == 0);
+                  allCopied &= (err == 0);
                   err = ZipCloseFileInZip(HZip);
                 }
                 err = UnzipGoToNextFile(hUnzip);
@@ -274,7 +279,7 @@ namespace Common
       {
         HZip = ZipOpen(zipFileName, 0);
       }
-      return (HZip != IntPtr.Zero);
+      return (HZip != IntPtr.Zero) && allCopied;
     }
 
     public void CloseZip()
@@ -288,7 +293,8 @@ namespace Common
 
     /// <summary>
     /// Adds one file under its bare name, with no folder part, so two files with the same name
-    /// create duplicate entries. Returns false when no archive is open or the file does not exist.
+    /// create duplicate entries. Returns false when no archive is open, the file does not exist or
+    /// can't be read, or a zip call fails.
     /// </summary>
     public bool AddToZip(string aSourceFileName)
     {
@@ -304,26 +310,30 @@ namespace Common
         entryInfo.ExternalFileAttributes = 0;
         int err = ZipOpenNewFileInZip(HZip, Path.GetFileName(zipFileName), ref entryInfo, null, 0, null, 0, null,
                                       Z_DEFLATED, Z_DEFAULT_COMPRESSION);
+        if (err != 0)
+          return false;
         long fileLength = UP.FileLength(zipFileName);
         using (var aFile = new CBinaryFileRead(zipFileName, FileShare.Read, LogModeEx.StdLogFile))
         {
           if (aFile.Open())
           {
             var buff = new byte[BufSize];
-            // Reads at most BufSize bytes per pass until the file position reaches its length.
-            while (!aFile.EOF)
+            // Reads at most BufSize bytes per pass until the file position reaches its length, a
+            // write fails or a read brings nothing more.
+            while (!aFile.EOF && err == 0 && buff.Length > 0)
             {
               long toDo = fileLength - aFile.Position;
               if (toDo > BufSize) toDo = BufSize;
               buff = aFile.Reader.ReadBytes((int) toDo);
-              err = ZipWriteInFileInZip(HZip, buff, (int) toDo);
+              err = ZipWriteInFileInZip(HZip, buff, buff.Length);
             }
           }
+          else
+            err = (int) ErrorCode.Error;
         }
         // Runs even when the source could not be opened, closing the entry opened above, which is
-        // then left empty.
-        ZipCloseFileInZip(HZip);
-        return true;
+        // then left empty and gives false.
+        return (ZipCloseFileInZip(HZip) == 0) && (err == 0);
       }
       return false;
     }

@@ -246,6 +246,11 @@ namespace Common
 			// The properties are read after the dialog has closed, so the values are copied here
 			// while the controls still exist. This runs on every close, including the title-bar
 			// close, so the culture setting is saved even without OK.
+			// After a constructor that failed before a culture was selected (Tag may be unset too)
+			// nothing is copied or saved, so the constructor's own error is rethrown.
+			if (cbbCulture == null || cbbCulture.SelectedItem == null)
+				return;
+
 			knulli = pbxKnulli.Password;
 
 			if (tbxUserName.Visibility == Visibility.Visible)

@@ -168,7 +168,8 @@ namespace Common
                 }
                 else
                 {
-                    stdWndSplash.Close();
+                    // Dispose also disposes the RotateLabel, then closes the window.
+                    stdWndSplash.Dispose();
                     stdWndSplash = null;
                 }
             }
