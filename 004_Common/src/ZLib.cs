@@ -182,7 +182,7 @@ namespace Common
 
     /// <summary>
     /// Returns true when a writable archive handle was obtained and every kept entry was copied in
-    /// full; any handle already open is closed first.
+    /// full, else the old archive stays as it was; any handle already open is closed first.
     /// </summary>
     public bool OpenZip()
     {
@@ -238,7 +238,7 @@ namespace Common
                   int toDoBytes = fileInfo.uncompressed_size;
                   // Copies in chunks of at most BufSize bytes; for example, 70000 bytes gives
                   // 32768, 32768 and 4464. An empty entry runs once with a count of zero. A failed
-                  // or short read, or a failed write, ends the entry and makes OpenZip return false.
+                  // or short read, or a failed write, ends the entry and fails the open.
                   do
                   {
                     int chunkBytes = (toDoBytes > BufSize) ? BufSize : toDoBytes;
@@ -254,12 +254,16 @@ namespace Common
                 }
                 err = UnzipGoToNextFile(hUnzip);
               }
+              if (!allCopied)
+                CloseZip();
             }
             finally
             {
-              // Runs even if copying throws, so the temporary copy is always closed and removed.
+              // Runs even if copying throws, so the temporary copy is always closed, and removed
+              // unless the open failed and the old archive gets its name back below.
               UnzipClose(hUnzip);
-              File.Delete(tmpFileName);
+              if (HZip != IntPtr.Zero)
+                File.Delete(tmpFileName);
             }
           }
           else
@@ -279,7 +283,7 @@ namespace Common
       {
         HZip = ZipOpen(zipFileName, 0);
       }
-      return (HZip != IntPtr.Zero) && allCopied;
+      return (HZip != IntPtr.Zero);
     }
 
     public void CloseZip()
