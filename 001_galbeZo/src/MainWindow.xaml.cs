@@ -144,8 +144,8 @@ namespace galbeZo
                         // scaled by Size1000X/1000. Example: columns from 0 to 9000 over 10
                         // columns and Size1000X 1000 give 9000/9/1000*1000 = 1000. This needs at
                         // least two columns, or the divisor is zero.
-                        float lSpaltenverstand = (Umriss.Spalten[lZahlSpalten - 1] - Umriss.Spalten[0]) / (lZahlSpalten - 1) / 1000f * Umriss.Size1000X;
-                        float lZeilenverstand = (Umriss.Zeilen[lZahlZeilen - 1] - Umriss.Zeilen[0]) / (lZahlZeilen - 1) / 1000f * Umriss.Size1000Y;
+                        float lSpaltenabstand = (Umriss.Spalten[lZahlSpalten - 1] - Umriss.Spalten[0]) / (lZahlSpalten - 1) / 1000f * Umriss.Size1000X;
+                        float lZeilenabstand = (Umriss.Zeilen[lZahlZeilen - 1] - Umriss.Zeilen[0]) / (lZahlZeilen - 1) / 1000f * Umriss.Size1000Y;
                         float xmin = float.MaxValue;
                         float xmax = float.MinValue;
                         float ymin = float.MaxValue;
@@ -168,7 +168,7 @@ namespace galbeZo
 
                         Hinweis("{0}: Columns={1}; Lines={2}; Column-Dist={3}mm;  Line-Dist={4}mm; Width={5}mm; Length={6}mm; Size={7}",
                           (Upat5.SensorSet)i, lZahlSpalten, lZahlZeilen,
-                          lSpaltenverstand.ToString("F1"), lZeilenverstand.ToString("F1"),
+                          lSpaltenabstand.ToString("F1"), lZeilenabstand.ToString("F1"),
                           lMessbereichBreite.ToString("F1"), lMessbereichLaenge.ToString("F1"), Main.Messung.SohlenGroessen[i]);
                         lGefunden = true;
                     }
