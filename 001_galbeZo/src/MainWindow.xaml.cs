@@ -194,7 +194,7 @@ namespace galbeZo
                             // Channel 228 of each frame holds the sync value for this side. 1023
                             // marks an error, 0 means no sync unit, and the bands nearest 1000 map
                             // to the shortest delay level.
-                            ushort MWF228 = Main.Messung.MWFFArr[(j)].MWF[i].MW[228];
+                            ushort MWF228 = Main.Messung.MWFFArr[(j)].MWF[i].MW[Upat5.Upat5WLAN.SyncIdx];
                             if (MWF228 == 1023) lS.Append('F');
                             else if (MWF228 == 0) lS.Append('?');
                             else
@@ -245,7 +245,7 @@ namespace galbeZo
                 Main.Measurement(Upat5.TMeasurementMode.OnlineAndRecording);
                 // The last index is set to -1 after Measurement starts. This leaves the recording
                 // empty until the first frame arrives.
-                Main.Messung.MWFFArrLastIdx = -1;
+                Main.Messung.MWFFArrLastIdx = Upat5.CMessung.IdxNoVal;
                 Upat5.Main.BenutzerHinweis("Start...");
 
                 DisableEnableMenuItem();
