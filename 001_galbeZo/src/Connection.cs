@@ -140,7 +140,7 @@ namespace galbeZo
         }
         switch (lCommand)
         {
-          // As the menu offers them: start drops a running recording, stop fetches lost frames again.
+          // As the menu offers them: start only when not recording, stop only while recording; stop fetches lost frames again.
           case "start":
             if (Window.Main.RecMode == TMode.Aufnahme)
             {
