@@ -88,7 +88,7 @@ namespace galbeZo
             else
             {
                 bool lInterfaceFound = Main.GetSymeliaXXXInterface(Main.Upat5.NetClass, Main.Upat5.SubnetNumber) != null;
-                MNU_DisableWlanDevice.IsEnabled = lInterfaceFound ? true : false;
+                MNU_DisableWlanDevice.IsEnabled = lInterfaceFound;
                 MNU_EnableWlanDevice.IsEnabled = !lInterfaceFound;
             }
         }
@@ -194,7 +194,7 @@ namespace galbeZo
                             // Channel 228 of each frame holds the sync value for this side. 1023
                             // marks an error, 0 means no sync unit, and the bands nearest 1000 map
                             // to the shortest delay level.
-                            ushort MWF228 = Main.Messung.MWFFArr[(j)].MWF[i].MW[Upat5.Upat5WLAN.SyncIdx];
+                            ushort MWF228 = Main.Messung.MWFFArr[j].MWF[i].MW[Upat5.Upat5WLAN.SyncIdx];
                             if (MWF228 == 1023) lS.Append('F');
                             else if (MWF228 == 0) lS.Append('?');
                             else
