@@ -1985,20 +1985,20 @@ namespace Upat5
 					{
 						if ((UInt16)(PH.Type & 0x0fff) != (UInt16)ETyp.SignOfLife)
 							SignOfLifeHandler(sNo, (ETyp)(UInt16)(PH.Type & 0x0fff), false, 0);
-						Boolean bLastPart = (PH.Type & 0x8000) != 0;
+						Boolean bQuit = (PH.Type & 0x8000) != 0;
 						Boolean bOK = false;
 
 						if (PH.ID == 0 && (PH.PartNo & 0x7FFFFFFF) == 0)
 							lock (DataSet)
 								DataSet[(int)sNo].Clear();
-						if (PH.PartNo == PartNoZeroAndOnly | bLastPart)
+						if (PH.PartNo == PartNoZeroAndOnly | bQuit)
 							bOK = DataSetProcessing(sNo, aRemoteEndPoint, PH, aPacket, PacketHeadSize, aPacket.Length - PacketFrameSize, aDSNewDataEvent);
 						else
 							bOK = AddPacket(sNo, aRemoteEndPoint, PH, aPacket, aDSNewDataEvent);
 						if (bOK)
 						{
 							Statistics.PacketOK++;
-							if (bLastPart)
+							if (bQuit)
 								return;
 							switch ((ETyp)(UInt16)(PH.Type & 0x0fff))
 							{
