@@ -1732,9 +1732,9 @@ namespace Upat5
 
 		private bool DataSetProcessing(SensorSet aSensorSet, IPEndPoint aRemoteEndPoint, TPacketHead aPacketHead, Byte[] aData, Int32 aOffset, Int32 aLength, Boolean aDSNewDataEvent)
 		{
-			Boolean b1 = (aPacketHead.Type & 0x8000) != 0;
+			Boolean bQuit = (aPacketHead.Type & 0x8000) != 0;
 			ETyp Typ = (ETyp)(UInt16)(aPacketHead.Type & 0x0fff);
-			if (b1)
+			if (bQuit)
 			{
 				#region QuitPacket, ErrorPacket
 				if (aLength == 0)
@@ -1862,17 +1862,17 @@ namespace Upat5
 						break;
 					case ETyp.MeasurementData_0B:
 						#region AddPacket(aSensorSet, RemoteEndPoint.Address, aPacketHead, PacketData);
-						Boolean b2 = (aPacketHead.Type & 0x4000) != 0;
-						Boolean b3 = (aPacketHead.Type & 0x2000) != 0;
+						Boolean bRecording = (aPacketHead.Type & 0x4000) != 0;
+						Boolean bPlayBack = (aPacketHead.Type & 0x2000) != 0;
 						if (IsInMeasurement)
 						{
-							if (!b3)
+							if (!bPlayBack)
 							{
 								if (ConfigInfo[(Int32)aSensorSet] != null)
-									AddMeasurementData(aSensorSet, aData, aOffset, aLength, aDSNewDataEvent, b2 ? TMeasurementDataMode.OnlineAndRecording : TMeasurementDataMode.Online);
+									AddMeasurementData(aSensorSet, aData, aOffset, aLength, aDSNewDataEvent, bRecording ? TMeasurementDataMode.OnlineAndRecording : TMeasurementDataMode.Online);
 							}
 						}
-						else if (InPlayBack & b3)
+						else if (InPlayBack & bPlayBack)
 							AddMeasurementData(aSensorSet, aData, aOffset, aLength, aDSNewDataEvent, TMeasurementDataMode.PlayBack);
 						#endregion
 						break;
