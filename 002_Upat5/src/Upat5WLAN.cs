@@ -1557,18 +1557,18 @@ namespace Upat5
 									}
 									else
 									{
-										int int1 = 0, int2 = 0;
+										int iCycles = 0, iRemainder = 0;
 
 										TimeSpan tsd = d.Subtract(dtTS);
-										int1 = (int)(tsd.Ticks / ts.Ticks);
-										int2 = (int)(tsd.Ticks % ts.Ticks);
-										if (int2 != 0)
+										iCycles = (int)(tsd.Ticks / ts.Ticks);
+										iRemainder = (int)(tsd.Ticks % ts.Ticks);
+										if (iRemainder != 0)
 											GeneralError();
-										if (int1 > 0 && int2 == 0)
+										if (iCycles > 0 && iRemainder == 0)
 										{
 											int iOld = DSDataBuf.Length;
-											int iNew = iOld + int1;
-											UP.ResizeArray(ref DSDataBuf, int1);
+											int iNew = iOld + iCycles;
+											UP.ResizeArray(ref DSDataBuf, iCycles);
 											try
 											{
 												for (Int32 ii = iOld ; ii < iNew ; ii++)
