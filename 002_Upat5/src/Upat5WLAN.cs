@@ -1939,25 +1939,25 @@ namespace Upat5
 					ds.LastPartInData = true;
 				if (ds.LastPartInData)
 				{
-					Boolean b1 = true;
-					int l1 = 0;
+					Boolean bComplete = true;
+					int iLength = 0;
 					for (Int32 i = 0; i < ds.Data.Length; i++)
 					{
 						if (ds.Data[i] == null)
 						{
-							b1 = false;
+							bComplete = false;
 							break;
 						}
-						l1 += ds.Data[i].Length;
+						iLength += ds.Data[i].Length;
 					}
-					if (b1)
+					if (bComplete)
 					{
-						Byte[] Data = new Byte[l1];
-						l1 = 0;
+						Byte[] Data = new Byte[iLength];
+						iLength = 0;
 						for (Int32 i = 0; i < ds.Data.Length; i++)
 						{
-							Array.Copy(ds.Data[i], 0, Data, l1, ds.Data[i].Length);
-							l1 += ds.Data[i].Length;
+							Array.Copy(ds.Data[i], 0, Data, iLength, ds.Data[i].Length);
+							iLength += ds.Data[i].Length;
 						}
 						b = DataSetProcessing(aSensorSet, aRemoteEndPoint, aPacketHead, Data, 0, Data.Length, aDSNewDataEvent);
 						dsl.Remove(ds);
