@@ -1384,8 +1384,8 @@ namespace Upat5
 				return;
 			if (DateTime.Now.Ticks < Interlocked.Read(ref NextRegistrationAllowedTicks))
 				return;
-			Boolean b1 = aETyp == ETyp.SignOfLife && SignOfLifeResetNumber[(int)aSensorSet] != aResetNumber;
-			if (SignOfLife[(int)aSensorSet] == DateTime.MinValue || b1)
+			Boolean bResetNumberChanged = aETyp == ETyp.SignOfLife && SignOfLifeResetNumber[(int)aSensorSet] != aResetNumber;
+			if (SignOfLife[(int)aSensorSet] == DateTime.MinValue || bResetNumberChanged)
 			{
 				if (MeasurementMode != TMeasurementMode.OnlineAndRecording)
 				{
