@@ -1012,12 +1012,12 @@ namespace Upat5
 			if (WlanMode == TWlanMode.InfraViaMicrosoftWiFiDirectVirtualAdapter)
 			{
 				IntPtr wirelessHostedNetworkUWPHandle = IntPtr.Zero;
-				long l2;
-				l2 = UP.TicksNow;
+				long startTicks;
+				startTicks = UP.TicksNow;
 				do
 				{
 					wirelessHostedNetworkUWPHandle = WinAPI.FindWindow(null, s_WirelessHostedNetworkUWPCaption);
-				} while (wirelessHostedNetworkUWPHandle == IntPtr.Zero && !l2.TicksAreMsOver(10000));
+				} while (wirelessHostedNetworkUWPHandle == IntPtr.Zero && !startTicks.TicksAreMsOver(10000));
 				if (wirelessHostedNetworkUWPHandle != IntPtr.Zero)
 				{
 					WinAPI.PostMessage(wirelessHostedNetworkUWPHandle, WinAPI.RegisterWindowMessage("um_WirelessHostedNetworkUWP"), umt_Handle32, aSymeliaHandle.ToInt32());
@@ -2145,7 +2145,7 @@ namespace Upat5
 						UP.DbgView(string.Format(@"{0} - SendData: {1} ID={2} PartNo={3} Typ={4} Len={5}: WaitForQuit",
 							aSensorSet.ToTranslatedString(),
 							aComment, PH.ID.ToString(@"X"), PH.PartNo.ToString(@"X"), PH.Type.ToString(@"X"), PH.Length));
-					long l64 = UP.TicksNow;
+					long startTicks = UP.TicksNow;
 					do
 					{
 						Thread.Sleep(0);
@@ -2155,13 +2155,13 @@ namespace Upat5
 							{
 								if (aComment != null)
 									UP.DbgView(string.Format(@"{0} - SendData: {1} PartNo={2} Len={3}: Quittung kam nach {4} ms",
-										aSensorSet, aComment, PH.PartNo.ToString(@"X"), PH.Length, (UP.TicksNow - l64) / UP.TicksPerMs));
+										aSensorSet, aComment, PH.PartNo.ToString(@"X"), PH.Length, (UP.TicksNow - startTicks) / UP.TicksPerMs));
 								StdHinweisRemove(@"***** {0} - SendData: {1} ID={2} PartNo={3} Typ={4} Len={5}: WaitForQuit: TimeOut: {6} ms!!!!!!", aSensorSet.ToTranslatedString(),
 									aComment, PH.ID.ToString(@"X"), PH.PartNo.ToString(@"X"), PH.Type.ToString(@"X"), PH.Length, aTimeOutMS);
 								break;
 							}
 						}
-					} while (!l64.TicksAreMsOver(aTimeOutMS));
+					} while (!startTicks.TicksAreMsOver(aTimeOutMS));
 					lock (WaitForQuit_Lock)
 					{
 						if (WaitForQuit_Lock.Enabled)
@@ -2415,7 +2415,7 @@ namespace Upat5
 			ReceivedConfigInfoErrString = string.Empty;
 			if (SendData(aSensorSet, ETyp.ConfigInfoRead, null, true, false, @"ConfigInfoRead", 2500))
 			{
-				long l64 = UP.TicksNow;
+				long startTicks = UP.TicksNow;
 				UP.StartStopUhr(@"SendConfigInfoRead");
 				do
 				{
@@ -2434,7 +2434,7 @@ namespace Upat5
 						UP.StopStopUhr(@"SendConfigInfoRead");
 						return false;
 					}
-				} while (!l64.TicksAreMsOver(2500));
+				} while (!startTicks.TicksAreMsOver(2500));
 				UP.StopStopUhr(@"SendConfigInfoRead");
 				StdHinweis(ResU5.Das_UPAT5_x_hat_auf_die_Konfigurationsabfrage_nicht_geantwortet_TimeOut_, aSensorSet.ToTranslatedString());
 			}
@@ -2465,11 +2465,11 @@ namespace Upat5
 			if (InCalibration)
 				return;
 			Byte[] d = new Byte[8];
-			long l64 = DateTime.Now.Ticks;
-			Array.Copy(BitConverter.GetBytes(l64), 0, d, 0, 8);
+			long nowTicks = DateTime.Now.Ticks;
+			Array.Copy(BitConverter.GetBytes(nowTicks), 0, d, 0, 8);
 			for (int i = 0 ; i < 3 ; i++)
 				SendData(SensorSet.Broadcast, ETyp.TimeSynchronization, d, false, false, string.Format(@"TimeSynchronization (asynchron) - {0}", SensorSet.Broadcast), 1500);
-			UP.DbgView(@"@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@ TimeSynchronization: {0} Ticks, Time={1}", l64, new DateTime(l64).TimeOfDay);
+			UP.DbgView(@"@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@@ TimeSynchronization: {0} Ticks, Time={1}", nowTicks, new DateTime(nowTicks).TimeOfDay);
 		}
 
 		public bool SendCalibration(SensorSet aSensorSet, UInt16 aMode, UInt16 aMaxPressureCNCM2)
