@@ -221,8 +221,8 @@ namespace Upat5
         {
             if (Upat5 != null)
             {
-                Int64 x = Convert.ToInt64(10000d / Upat5MessMaxMessJeSec);
-                return Upat5.SendMeasurement(aMode, TimeSpan.FromTicks(x * 1000)); // in ms !
+                Int64 cycleTenthsOfMs = Convert.ToInt64(10000d / Upat5MessMaxMessJeSec);
+                return Upat5.SendMeasurement(aMode, TimeSpan.FromTicks(cycleTenthsOfMs * 1000)); // in ms !
             }
             else
             {
