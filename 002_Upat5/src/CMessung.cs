@@ -219,11 +219,11 @@ namespace Upat5
             for (Int32 i = aVonIdx; i <= aBisIdx; i++)
             {
                 Boolean fehlt = FindLostFrames_FehlenMesswerteDieNachgefordertWerdenKönnen(i, aIIC);
-                if (fehlt && retryStartIdx == -1) { retryStartIdx = i; bigArray = new Byte[64]; iByte = 0; iBit = 0; }
+                if (fehlt && retryStartIdx == -1) { retryStartIdx = i; bigArray = new Byte[Upat5WLAN.MeasurementData_1B_BitmapBytes]; iByte = 0; iBit = 0; }
                 if (retryStartIdx != -1)
                 {
                     SetBit(bigArray, ref iByte, ref iBit, fehlt);
-                    if (iByte == 64)
+                    if (iByte == Upat5WLAN.MeasurementData_1B_BitmapBytes)
                     {
 
                         if (aWndSplash == null)
