@@ -343,7 +343,7 @@ namespace Upat5
                 // The device reports the maximum pressure in hundredths, so 6400 means 64 N/cm².
                 // The values 0, 64 and 62.5 are accepted without a warning.
                 Single maxDruck = .01f * Upat5.ConfigInfo[(Int32)aSensorSet].Fixed.SensorMaxPressure;
-                if (maxDruck != 0 && !UP.IsNearAbsolut(maxDruck, 64, .001) && !UP.IsNearAbsolut(maxDruck, 62.5, .001))
+                if (maxDruck != 0 && !UP.IsNearAbsolut(maxDruck, MaxDruck, .001) && !UP.IsNearAbsolut(maxDruck, 62.5, .001))
                 {
                     UP.BenutzerHinweis(String.Format("Fehler UPAT5-{0}: MaxDruck={1}N/cm²; das Programm ist aber für {2}N/cm² ausgelegt.", aSensorSet, maxDruck, MaxDruck));
                 }
