@@ -66,7 +66,7 @@ namespace Upat5
             Messung.ReDimMWFF(MWFFArrMaxMessIdx, false);
             TimeDiffJeMessMs = 1000f / Upat5MessMaxMessJeSec;
             // WndProc compares incoming messages against this registered message id.
-            um_WirelessHostedNetworkUWP = (uint)WinAPI.RegisterWindowMessage("um_WirelessHostedNetworkUWP");
+            um_WirelessHostedNetworkUWP = WinAPI.RegisterWindowMessage("um_WirelessHostedNetworkUWP");
             Upat5 = new Upat5WLAN(Owner, "UPAT5 program", aWlanMode, LogMode.DbgView | LogMode.StdLogFile, 2, 240, Upat5OnlineMaxMessJeSec, true);
             Upat5.DSNewData += Upat5_DSNewData;
             Upat5.UnderVoltageLockoutInMinutes += upat5_UnderVoltageLockoutInMinutes;

@@ -668,9 +668,9 @@ namespace Upat5
 			switch (aNetClass)
 			{
 				case Upat5WLAN.ENetClass.ClassA:
-					return (UInt32)0x0ade0000;
+					return 0x0ade0000;
 				case Upat5WLAN.ENetClass.ClassB:
-					return (UInt32)0xac160000;
+					return 0xac160000;
 				default:
 					throw new NotImplementedException(string.Format(@"aNetClass={0}", aNetClass.ToString()));
 			}
@@ -681,9 +681,9 @@ namespace Upat5
 			switch (aNetClass)
 			{
 				case Upat5WLAN.ENetClass.ClassA:
-					return (UInt32)0x0ae00000;
+					return 0x0ae00000;
 				case Upat5WLAN.ENetClass.ClassB:
-					return (UInt32)0xac170000;
+					return 0xac170000;
 				default:
 					throw new NotImplementedException(string.Format(@"aNetClass={0}", aNetClass.ToString()));
 			}
