@@ -369,8 +369,7 @@ namespace Upat5
         /// </summary>
         private Single MValSToDruck( Single aMW )
         {
-            Single retVal = MaxDruck / MaxMVal * aMW;
-            return retVal;
+            return MaxDruck / MaxMVal * aMW;
         }
     }
 }

@@ -2051,10 +2051,9 @@ namespace Upat5
 			{
 				if (IsUdpClientOK)
 				{
-					IPEndPoint rep = aRemoteEndPoint;
 					if (aSynchron)
 					{
-						int k = UdpClient.Send(aDataGram, aDataGram.Length, rep);
+						int k = UdpClient.Send(aDataGram, aDataGram.Length, aRemoteEndPoint);
 						Statistics.SendDatagramSync++;
 						if (k == aDataGram.Length)
 							return true;
@@ -2063,7 +2062,7 @@ namespace Upat5
 					}
 					else
 					{
-						UdpClient.BeginSend(aDataGram, aDataGram.Length, rep, OnSend, UdpClientReceiveState);
+						UdpClient.BeginSend(aDataGram, aDataGram.Length, aRemoteEndPoint, OnSend, UdpClientReceiveState);
 						Statistics.SendDatagramAsync++;
 						return true;
 					}
