@@ -560,8 +560,8 @@ namespace Common
         {
             // Runs in SourceInitialized, after Restore, to pull a restored position back into a
             // working area when the saved monitor layout no longer matches.
-            Screen_.BringWindowToWorkingArea(this, 7);
-            Screen_.MoveWindowToNonHiddenScreen(this);
+            Screen.BringWindowToWorkingArea(this, 7);
+            Screen.MoveWindowToNonHiddenScreen(this);
         }
 
         private void WindowWk_Initialized(object sender, EventArgs e)
@@ -1082,7 +1082,7 @@ namespace Common
                 {
                     if (CenterIfCantRestoreWindowWkSettings)
                     {
-                        Screen_.CenterWindowOnScreen(this);
+                        Screen.CenterWindowOnScreen(this);
                     }
                 }
 

@@ -112,9 +112,9 @@ namespace Common
     {
       // Width is capped at a percentage of the working area of the screen the window is on, e.g.
       // 1920 at 80 gives 1536.
-      MaxWidth = Screen_.FromWindow(this).WorkingArea.Width / 100.0 * MaxWidthPercent;
+      MaxWidth = Screen.FromWindow(this).WorkingArea.Width / 100.0 * MaxWidthPercent;
       // MaxHeight auch bezogen auf die heutigen Displays setz
-      tbxInput.MaxHeight = Screen_.FromWindow(this).WorkingArea.Height * 0.8;
+      tbxInput.MaxHeight = Screen.FromWindow(this).WorkingArea.Height * 0.8;
       wndSplash.AllWndSplashVisible(false);
       tbxInput.Focus();
     }

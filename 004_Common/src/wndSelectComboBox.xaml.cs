@@ -119,7 +119,7 @@ namespace Common
         private void wndSelectComboBox_Loaded(object sender, RoutedEventArgs e)
         {
             // Example: a 1920-pixel working area at 80 percent gives a MaxWidth of 1536.
-            this.MaxWidth = Screen_.FromWindow(this).WorkingArea.Width / 100d * MaxWidthPercent;
+            this.MaxWidth = Screen.FromWindow(this).WorkingArea.Width / 100d * MaxWidthPercent;
             // Hides all splash windows while the dialog is shown; Closed shows them again, keeping
             // hide and show calls balanced.
             wndSplash.AllWndSplashVisible(false);

@@ -11,12 +11,12 @@ namespace Common
   /// (1/96 inch) like the window's Left, Top, Width and Height, and helpers that keep a window on
   /// a monitor.
   /// </summary>
-  public class Screen_
+  public class Screen
   {
     private readonly System.Windows.Forms.Screen screen;
     private readonly DpiScale dpi;
 
-    private Screen_(System.Windows.Forms.Screen aScreen, DpiScale aDpi)
+    private Screen(System.Windows.Forms.Screen aScreen, DpiScale aDpi)
     {
       screen = aScreen;
       dpi = aDpi;
@@ -35,9 +35,9 @@ namespace Common
     /// The monitor that holds aWindow (nearest to it). The callers run once the window has its
     /// handle (SourceInitialized, Loaded).
     /// </summary>
-    public static Screen_ FromWindow(Window aWindow)
+    public static Screen FromWindow(Window aWindow)
     {
-      return new Screen_(System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(aWindow).Handle), VisualTreeHelper.GetDpi(aWindow));
+      return new Screen(System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(aWindow).Handle), VisualTreeHelper.GetDpi(aWindow));
     }
     #endregion
 
@@ -111,7 +111,7 @@ namespace Common
       bool lVisible = System.Windows.Forms.Screen.AllScreens.Any(s => PixelToDip(s.WorkingArea, lDpi).IntersectsWith(lTitleBar));
       if (!lVisible)
       {
-        CenterWindowOn(aWindow, new Screen_(System.Windows.Forms.Screen.PrimaryScreen, lDpi).WorkingArea);
+        CenterWindowOn(aWindow, new Screen(System.Windows.Forms.Screen.PrimaryScreen, lDpi).WorkingArea);
       }
     }
     #endregion
