@@ -679,8 +679,7 @@ namespace Common
         {
             get
             {
-                object obj2 = ResourceManager.GetObject("Empty_mdb", resourceCulture);
-                return (byte[])obj2;
+                return (byte[])ResourceManager.GetObject("Empty_mdb", resourceCulture);
             }
         }
 
@@ -1128,8 +1127,7 @@ namespace Common
         {
             get
             {
-                object obj2 = ResourceManager.GetObject("T_T", resourceCulture);
-                return (Icon)obj2;
+                return (Icon)ResourceManager.GetObject("T_T", resourceCulture);
             }
         }
 
@@ -1169,8 +1167,7 @@ namespace Common
         {
             get
             {
-                object obj2 = ResourceManager.GetObject("TUNDT", resourceCulture);
-                return (Bitmap)obj2;
+                return (Bitmap)ResourceManager.GetObject("TUNDT", resourceCulture);
             }
         }
 
