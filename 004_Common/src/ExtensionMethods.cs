@@ -306,7 +306,7 @@ namespace Common
       WinAPI.GetClientRect(new WindowInteropHelper(aWindow).Handle, out ClientRect);
       // Client rectangle from GetClientRect starts at 0,0, so Right and Bottom are the width and
       // height in pixels.
-      RenderTargetBitmap RenderTargetBitmap = new RenderTargetBitmap((int)ClientRect.Right, (int)ClientRect.Bottom, UP.DpiX, UP.DpiY, PixelFormats.Default);
+      RenderTargetBitmap RenderTargetBitmap = new RenderTargetBitmap(ClientRect.Right, ClientRect.Bottom, UP.DpiX, UP.DpiY, PixelFormats.Default);
       RenderTargetBitmap.Render(aWindow);
       return RenderTargetBitmap;
     }
