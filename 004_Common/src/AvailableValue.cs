@@ -31,13 +31,13 @@ namespace Common
             : this(aColumnName, aIndex, aDefault, null) { }
 
         public AvailableValue(string aColumnName, T aDefault, UP.PropertyGetBool aIsAvailableProperty)
-            : this(aColumnName, int.MinValue, aDefault, aIsAvailableProperty) { }
+            : this(aColumnName, DefaultIndex, aDefault, aIsAvailableProperty) { }
 
         /// <summary>
         /// Index defaults to DefaultIndex when it is not given.
         /// </summary>
         public AvailableValue(string aColumnName, T aDefault)
-            : this(aColumnName, int.MinValue, aDefault, null) { }
+            : this(aColumnName, DefaultIndex, aDefault, null) { }
 
         public int Index { get { return index; } private set { index = value; } }
 

@@ -41,10 +41,10 @@ namespace Common
             : this(aIndex, aBit, aDefault, null) { }
         
         public BoolValue(int aBit, bool aDefault)
-            : this(int.MinValue, aBit, aDefault, null) {}
+            : this(DefaultIndex, aBit, aDefault, null) {}
 
         public BoolValue(int aBit, bool aDefault, UP.PropertyGetBool aIsAvailableProperty)
-            : this(int.MinValue, aBit, aDefault, aIsAvailableProperty) { }
+            : this(DefaultIndex, aBit, aDefault, aIsAvailableProperty) { }
 
         public int Index { get { return index; } private set { index = value; } }
         public int Bit { get { return bit; } private set { bit = value; } }
