@@ -474,7 +474,7 @@ namespace Common
     public static string CodeOrDecodeString20To7E(this string aString, int aKey)
     {
       const int First = 0x20;
-      const int Count = 0x7E - 0x20 + 1;
+      const int Count = 0x7E - First + 1;
       char[] lChars = aString.ToCharArray();
       for (int i = 0; i < lChars.Length; i++)
       {
