@@ -1105,8 +1105,6 @@ namespace Common
 
             // The owner is set only when it is already loaded; otherwise the dialog opens without
             // an owner.
-            bool ownerIsLoaded = aOwner.IsLoaded;
-
             if (aOwner.IsLoaded)
             {
                 //Der Owner ist erforderlich wenn, dann ShowDialog benutzt wird

@@ -25,7 +25,6 @@ namespace Common
                 // password boxes. The selection is set again after both items are added.
                 cbbAuthentication.SelectedIndex = 0;
                 cbbAuthentication.Items.Add(Res.SQL_Server_Authentifizierung);
-                Window lWindow = Window.GetWindow(lblPassword);
                 // The default server is the named instance on this computer.
                 cbbServerName.Text = UP.SystemInformationComputerName + @"\SYMELIA";
                 cbbAuthentication.SelectedIndex = 0;
