@@ -764,14 +764,14 @@ namespace Common
                             double scaleFactor = Math.Min(rect.Width / this.ActualWidth, rect.Height / this.ActualHeight);
                             // The ratio test is true when the printable area is taller than wide,
                             // and in that case the 10 % margin is taken from the width.
-                            bool isLandscape = rect.Width / rect.Height < 1;
+                            bool isPortrait = rect.Width / rect.Height < 1;
 
                             this.LayoutTransform = new ScaleTransform(scaleFactor, scaleFactor);
 
                             double widthMargin = 0;
                             double heightMargin = 0;
 
-                            if (isLandscape)
+                            if (isPortrait)
                             {
                                 widthMargin = rect.Width * 0.1;
                             }
@@ -981,7 +981,7 @@ namespace Common
         /// </summary>
         private bool RestoreWindowWkSettingsFromSetting()
         {
-            bool temp = false;
+            bool restored = false;
             try
             {
                 Configuration config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap
@@ -1061,11 +1061,11 @@ namespace Common
                                     WindowState = eleFound.WindowState;
                                 }
                             }
-                            temp = true;
+                            restored = true;
                         }
                     }
                 }
-                return temp;
+                return restored;
             }
             catch (Exception exc)
             {
