@@ -288,13 +288,13 @@ namespace Common
                     WinAPI.GetWindowRect(wHandle, out WndRect);
                 }
 
-                IntPtr wHandleWithHokusPokus = IntPtr.Zero;
+                IntPtr hMon_Modal = IntPtr.Zero;
 
 
                 IntPtr hMon_Main = WinAPI.MonitorFromWindow(this.Handle, WinAPI.MONITOR_DEFAULTTONEAREST);
                 if (wHandle != IntPtr.Zero)
                 {
-                    wHandleWithHokusPokus = WinAPI.MonitorFromWindow(wHandle, WinAPI.MONITOR_DEFAULTTONEAREST);
+                    hMon_Modal = WinAPI.MonitorFromWindow(wHandle, WinAPI.MONITOR_DEFAULTTONEAREST);
                 }
 
 
@@ -309,7 +309,7 @@ namespace Common
                         int height = rect.Bottom - rect.Top;
                         if (wHandle != IntPtr.Zero)
                         {
-                            if (hMon_Main == wHandleWithHokusPokus)
+                            if (hMon_Main == hMon_Modal)
                             {
                                 int oben = WndRect.Top - rect.Top;
                                 int unten = rect.Bottom - WndRect.Bottom;
