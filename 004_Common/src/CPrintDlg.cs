@@ -353,32 +353,32 @@ namespace Common
 
       aPS.DeviceName = aVB6PS.DeviceName;
 
-      System.Collections.ObjectModel.ReadOnlyCollection<InputBin> X = Caps.InputBinCapability;
+      System.Collections.ObjectModel.ReadOnlyCollection<InputBin> InputBins = Caps.InputBinCapability;
 
       // Codes 5, 6 and any unlisted code set no tray and fall through to the AutoSelect fallback
       // below.
       switch (aVB6PS.PaperBin)
       {
         case 4:
-          if (X.Contains(InputBin.Manual))
+          if (InputBins.Contains(InputBin.Manual))
           {
             aPS.InputBin = InputBin.Manual;
           }
           break;
         case 7:
-          if (X.Contains(InputBin.AutoSheetFeeder))
+          if (InputBins.Contains(InputBin.AutoSheetFeeder))
           {
             aPS.InputBin = InputBin.AutoSheetFeeder;
           }
           break;
         case 8:
-          if (X.Contains(InputBin.Tractor))
+          if (InputBins.Contains(InputBin.Tractor))
           {
             aPS.InputBin = InputBin.Tractor;
           }
           break;
         case 14:
-          if (X.Contains(InputBin.Cassette))
+          if (InputBins.Contains(InputBin.Cassette))
           {
             aPS.InputBin = InputBin.Cassette;
           }
@@ -394,7 +394,7 @@ namespace Common
       // AutoSelect when offered; otherwise InputBin stays null.
       if (aPS.InputBin == null)
       {
-        if (X.Contains(InputBin.AutoSelect))
+        if (InputBins.Contains(InputBin.AutoSelect))
         {
           aPS.InputBin = InputBin.AutoSelect;
         }
@@ -480,11 +480,11 @@ namespace Common
         case 41:
           s = PageMediaSizeName.NorthAmericaGermanLegalFanfold.ToString(); break; 
       }
-      ReadOnlyCollection<PageMediaSize> Y = Caps.PageMediaSizeCapability;
+      ReadOnlyCollection<PageMediaSize> MediaSizes = Caps.PageMediaSizeCapability;
 
       // The first capability entry whose name matches, compared as strings, gives the page size
       // with its width and height.
-      foreach (var y in Y)
+      foreach (var y in MediaSizes)
       {
         if (y.PageMediaSizeName.ToString() == s)
         {

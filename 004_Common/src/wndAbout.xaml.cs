@@ -77,14 +77,14 @@ namespace Common
 				tbkTitle.Text = aInfo == null ? UP.ApplicationProductName : aInfo;
 
 				var assembly = Assembly.GetEntryAssembly(); // Ist weit, weit sicherer
-				var v1 = assembly.GetName().Version;
+				var version = assembly.GetName().Version;
 
-				lblVersion.Content = v1.ToString(2);
+				lblVersion.Content = version.ToString(2);
 
-				lblRelease.Content = v1.Build.ToString();
+				lblRelease.Content = version.Build.ToString();
 
-				if (v1.Revision != 0)
-					lblRelease.Content += "." + v1.Revision;
+				if (version.Revision != 0)
+					lblRelease.Content += "." + version.Revision;
 
 				// This is the link date read from the entry assembly's file, not the file's own
 				// timestamps.

@@ -88,11 +88,11 @@ namespace Common
         }
 
 
-        private int bw;
+        private int maxWidthPercent;
         private int MaxWidthPercent
         {
-            get { return bw; }
-            set { bw = value; }
+            get { return maxWidthPercent; }
+            set { maxWidthPercent = value; }
         }
 
         public object SelectedItem
