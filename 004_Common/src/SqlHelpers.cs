@@ -65,8 +65,6 @@ namespace Common
         /// </summary>
         public static SqlTransaction BeginTransaction(object tableAdapter, IsolationLevel isolationLevel)
         {
-            Type tableAdapterType = tableAdapter.GetType();
-
             SqlConnection connection = GetConnection(tableAdapter);
             if (connection.State == ConnectionState.Closed) connection.Open();
             SqlTransaction transaction = connection.BeginTransaction(isolationLevel);
@@ -84,9 +82,8 @@ namespace Common
             System.Reflection.PropertyInfo connectionProperty = tableAdapterType.GetProperty(
                 "Connection",
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            SqlConnection connection = (SqlConnection)connectionProperty.GetValue(
+            return (SqlConnection)connectionProperty.GetValue(
                 tableAdapter, null);
-            return connection;
         }
 
         private static void SetConnection(object tableAdapter, SqlConnection connection)
