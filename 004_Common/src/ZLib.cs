@@ -86,7 +86,7 @@ namespace Common
       /// </summary>
       public static implicit operator ZipDateTimeInfo(DateTime date)
       {
-        var result = new ZipDateTimeInfo
+        return new ZipDateTimeInfo
                        {
                          Seconds = (uint) date.Second,
                          Minutes = (uint) date.Minute,
@@ -95,8 +95,6 @@ namespace Common
                          Month = (uint) (date.Month - 1),
                          Year = (uint) date.Year
                        };
-
-        return result; 
       }
     }
 
