@@ -155,7 +155,7 @@ namespace Common
     private static extern int UnzipReadCurrentFile(IntPtr handle, byte[] buffer, int count);
 
     [DllImport("zlib.dll", EntryPoint = "unzeof"), SuppressUnmanagedCodeSecurity]
-    private static extern int Unipzeof(IntPtr aHandle);
+    private static extern int UnzipEof(IntPtr aHandle);
 
     [DllImport("zlib.dll", EntryPoint = "unzGetCurrentFileInfo", CharSet = CharSet.Ansi), SuppressUnmanagedCodeSecurity]
     private static extern int UnzipGetCurrentFileInfo(IntPtr aHandle, ref UnzipFileInfoS aFileInfo,
