@@ -300,22 +300,22 @@ namespace Common
     /// </summary>
     public bool AddToZip(string aSourceFileName)
     {
-      string zipFileName = Path.GetFullPath(aSourceFileName);
-      if ((HZip != IntPtr.Zero) && File.Exists(zipFileName))
+      string sourceFileName = Path.GetFullPath(aSourceFileName);
+      if ((HZip != IntPtr.Zero) && File.Exists(sourceFileName))
       {
         ZipFileEntryInfo entryInfo;
         // Uses the file's last write time, with the month zero-based as described in the
         // conversion.
-        entryInfo.DateTime = (ZipDateTimeInfo) File.GetLastWriteTime(zipFileName);
+        entryInfo.DateTime = (ZipDateTimeInfo) File.GetLastWriteTime(sourceFileName);
         entryInfo.DosDate = 0;
         entryInfo.InternalFileAttributes = 0;
         entryInfo.ExternalFileAttributes = 0;
-        int err = ZipOpenNewFileInZip(HZip, Path.GetFileName(zipFileName), ref entryInfo, null, 0, null, 0, null,
+        int err = ZipOpenNewFileInZip(HZip, Path.GetFileName(sourceFileName), ref entryInfo, null, 0, null, 0, null,
                                       Z_DEFLATED, Z_DEFAULT_COMPRESSION);
         if (err != 0)
           return false;
-        long fileLength = UP.FileLength(zipFileName);
-        using (var aFile = new CBinaryFileRead(zipFileName, FileShare.Read, LogModeEx.StdLogFile))
+        long fileLength = UP.FileLength(sourceFileName);
+        using (var aFile = new CBinaryFileRead(sourceFileName, FileShare.Read, LogModeEx.StdLogFile))
         {
           if (aFile.Open())
           {
