@@ -1189,7 +1189,7 @@ END", aFileStreamGroupName, DatabaseName, Path, aFileStreamGroupName+"0"));
                         ExecuteNonQuerySqlCommand(string.Format(@"ALTER TABLE [{0}] ADD [{1}] BIGINT", MDB_FileStream, FS_FileLength));
                         // Right after the column is added all lengths are NULL. This call fills
                         // them in; the returned table is not used.
-                        DataTable Tmp = FS_GetTableWithoutFileData(null);
+                        FS_GetTableWithoutFileData(null);
                     }
                 }
         }
@@ -1818,8 +1818,7 @@ WHERE ((o2.name = @tablename) OR ('{0}' + o2.name + '{1}' = @tablename)) AND ((c
 
                 using (SqlCommand sqlComm = new SqlCommand(string.Format(StoredProcedure, "[", "]"), Con))
                 {
-                    int n;
-                    n = sqlComm.ExecuteNonQuery();
+                    sqlComm.ExecuteNonQuery();
                 }
             }
 
