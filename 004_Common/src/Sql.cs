@@ -741,7 +741,7 @@ FROM [{1}]", FS_FileLength, MDB_FileStream));
                             {
                                 if (createWithQuestion)
                                 {
-                                    DoCreate = (UP.MsgBox(string.Format(Res.Die_Datenbank_x_ist_nicht_vorhanden_Soll_sie_neu_angelegt_werden_, DatabaseName), (string)null, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes);
+                                    DoCreate = (UP.MsgBox(string.Format(Res.Die_Datenbank_x_ist_nicht_vorhanden_Soll_sie_neu_angelegt_werden_, DatabaseName), null, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes);
                                 }
                                 else
                                 {
