@@ -1683,15 +1683,15 @@ FROM [{4}]", "GUID", FS_Id, FS_Name, FS_FileLength, MDB_FileStream));
                 {
                     if (row["COLUMN_NAME"].ToString() == aColumnName)
                     {
-                        object o1 = row["CHARACTER_MAXIMUM_LENGTH"];
-                        object o2 = row["DATA_TYPE"];
-                        if (Convert.IsDBNull(o1))
+                        object maxLength = row["CHARACTER_MAXIMUM_LENGTH"];
+                        object dataType = row["DATA_TYPE"];
+                        if (Convert.IsDBNull(maxLength))
                         {
-                            return o2.ToString();
+                            return dataType.ToString();
                         }
                         else
                         {
-                            return o2.ToString() + "(" + o1.ToString() + ")";
+                            return dataType.ToString() + "(" + maxLength.ToString() + ")";
                         }
                     }
                 }
@@ -2224,8 +2224,8 @@ WHERE ((o2.name = @tablename) OR ('{0}' + o2.name + '{1}' = @tablename)) AND ((c
                         
                                 if (!ColumnFounded)
                                 {
-                                    string cmd3 = DataTypeToSqlTypeString(col.DataType);
-                                    ExecuteNonQuerySqlCommand(string.Format(@"ALTER TABLE [{0}] ADD [{1}] {2}", aTbl.TableName, col.ColumnName, cmd3));
+                                    string sqlType = DataTypeToSqlTypeString(col.DataType);
+                                    ExecuteNonQuerySqlCommand(string.Format(@"ALTER TABLE [{0}] ADD [{1}] {2}", aTbl.TableName, col.ColumnName, sqlType));
                                 }
                             }
                             return true;
