@@ -61,13 +61,13 @@ namespace Common {
                     con = null;
                 }
                 if (tbls.Count > 0) {
-                    String lCount = String.Empty;
+                    String lTableNames = String.Empty;
                     foreach (AdoTbl lTbl in tbls) {
                         // Names are joined with a trailing space. For example, open tables A and B
                         // give "A B ".
-                        lCount += lTbl._dataTable.TableName + " ";
+                        lTableNames += lTbl._dataTable.TableName + " ";
                     }
-                    throw new ProgrammersException("Folgende Tabellen wurden nicht geschlossen: {0}", lCount);
+                    throw new ProgrammersException("Folgende Tabellen wurden nicht geschlossen: {0}", lTableNames);
                 }
             }
             catch (Exception exc) {
