@@ -827,7 +827,7 @@ namespace Common
         /// </summary>
         public void GetBoolValueArr(ref BoolValueArray aBoolValueArray)
         {
-            for (var t = 0; t <= 1; t = (int)checked(t + 1))
+            for (var t = 0; t <= 1; t = checked(t + 1))
             {
                 var ar = t == 0 ? aBoolValueArray.BoolValueT : aBoolValueArray.BoolValueF;
 
@@ -1306,7 +1306,7 @@ namespace Common
         /// </summary>
         public void SetBoolValueArr(BoolValueArray aBoolValueArray)
         {
-            for (var t = 0; t <= 1; t = (int)checked(t + 1))
+            for (var t = 0; t <= 1; t = checked(t + 1))
             {
                 var ar = t == 0 ? aBoolValueArray.BoolValueT : aBoolValueArray.BoolValueF;
 
