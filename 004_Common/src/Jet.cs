@@ -720,8 +720,6 @@ namespace Common
 
         private Boolean Update(AdoTbl aTbl, OleDbDataAdapter aAdapter)
         {
-            Boolean hu;
-
             try
             {
                 using (OleDbCommandBuilder custCB = new OleDbCommandBuilder(aAdapter))
@@ -842,7 +840,6 @@ namespace Common
                             // last pass changed at least one of them, so a pass with no fixable
                             // errors ends it. lLoopCnt counts only passes that had errors, and the
                             // loop stops once it exceeds 10, so at most 11 such passes run.
-                            hu = lTable.HasErrors && lLastLoopChanged && (!(lLoopCnt > 10));
                         } while ((lTable.HasErrors && lLastLoopChanged) && (!(lLoopCnt > 10))); // nochmaliger Versuch...
 
                         aAdapter.RowUpdated -= new OleDbRowUpdatedEventHandler(OnRowUpdatedTest);
