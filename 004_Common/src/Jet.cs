@@ -571,26 +571,26 @@ namespace Common
                 // Lock-free add: the new combined delegate is stored only if the field still holds
                 // the value read before. Otherwise the loop retries with the value another thread
                 // stored.
-                UpdatingChangedTableDataEventHandler x = _eventHandlerUpdatingChangedTableData, y;
+                UpdatingChangedTableDataEventHandler lCurrent = _eventHandlerUpdatingChangedTableData, lExpected;
                 do
                 {
-                    y = x;
-                    UpdatingChangedTableDataEventHandler z = (UpdatingChangedTableDataEventHandler)System.Delegate.Combine(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingChangedTableData, z, y);
+                    lExpected = lCurrent;
+                    UpdatingChangedTableDataEventHandler lNew = (UpdatingChangedTableDataEventHandler)System.Delegate.Combine(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingChangedTableData, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
             remove
             {
                 // Lock-free remove, retried in the same way as add.
-                UpdatingChangedTableDataEventHandler x = _eventHandlerUpdatingChangedTableData, y;
+                UpdatingChangedTableDataEventHandler lCurrent = _eventHandlerUpdatingChangedTableData, lExpected;
                 do
                 {
-                    y = x;
-                    UpdatingChangedTableDataEventHandler z = (UpdatingChangedTableDataEventHandler)System.Delegate.Remove(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingChangedTableData, z, y);
+                    lExpected = lCurrent;
+                    UpdatingChangedTableDataEventHandler lNew = (UpdatingChangedTableDataEventHandler)System.Delegate.Remove(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingChangedTableData, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
         }
         #endregion
@@ -600,25 +600,25 @@ namespace Common
         {
             add
             {
-                UpdatingCanNotModifyEventHandler x = _eventHandlerUpdatingCanNotModify, y;
+                UpdatingCanNotModifyEventHandler lCurrent = _eventHandlerUpdatingCanNotModify, lExpected;
                 do
                 {
-                    y = x;
-                    UpdatingCanNotModifyEventHandler z = (UpdatingCanNotModifyEventHandler)System.Delegate.Combine(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingCanNotModify, z, y);
+                    lExpected = lCurrent;
+                    UpdatingCanNotModifyEventHandler lNew = (UpdatingCanNotModifyEventHandler)System.Delegate.Combine(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingCanNotModify, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
             remove
             {
-                UpdatingCanNotModifyEventHandler x = _eventHandlerUpdatingCanNotModify, y;
+                UpdatingCanNotModifyEventHandler lCurrent = _eventHandlerUpdatingCanNotModify, lExpected;
                 do
                 {
-                    y = x;
-                    UpdatingCanNotModifyEventHandler z = (UpdatingCanNotModifyEventHandler)System.Delegate.Remove(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingCanNotModify, z, y);
+                    lExpected = lCurrent;
+                    UpdatingCanNotModifyEventHandler lNew = (UpdatingCanNotModifyEventHandler)System.Delegate.Remove(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerUpdatingCanNotModify, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
         }
         #endregion
@@ -629,25 +629,25 @@ namespace Common
         {
             add
             {
-                JetRowUpdatedEventHandler x = _eventHandlerRowUpdated, y;
+                JetRowUpdatedEventHandler lCurrent = _eventHandlerRowUpdated, lExpected;
                 do
                 {
-                    y = x;
-                    JetRowUpdatedEventHandler z = (JetRowUpdatedEventHandler)System.Delegate.Combine(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerRowUpdated, z, y);
+                    lExpected = lCurrent;
+                    JetRowUpdatedEventHandler lNew = (JetRowUpdatedEventHandler)System.Delegate.Combine(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerRowUpdated, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
             remove
             {
-                JetRowUpdatedEventHandler x = _eventHandlerRowUpdated, y;
+                JetRowUpdatedEventHandler lCurrent = _eventHandlerRowUpdated, lExpected;
                 do
                 {
-                    y = x;
-                    JetRowUpdatedEventHandler z = (JetRowUpdatedEventHandler)System.Delegate.Remove(y, value);
-                    x = System.Threading.Interlocked.CompareExchange(ref _eventHandlerRowUpdated, z, y);
+                    lExpected = lCurrent;
+                    JetRowUpdatedEventHandler lNew = (JetRowUpdatedEventHandler)System.Delegate.Remove(lExpected, value);
+                    lCurrent = System.Threading.Interlocked.CompareExchange(ref _eventHandlerRowUpdated, lNew, lExpected);
 
-                } while ((Object)x != (Object)y);
+                } while ((Object)lCurrent != (Object)lExpected);
             }
         }
         #endregion
