@@ -104,7 +104,7 @@ namespace Common {
         public bool IsConnnectionOpen {
             get {
                 if (con == null) return false;
-                return ((con.State & ConnectionState.Open) != 0 ? true : false);
+                return ((con.State & ConnectionState.Open) != 0);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Common
         {
             // The 128 positions match the arrays in BoolValueArray, which index by Bit.
             if (aBit < 0 || aBit > 127)
-                throw new ArgumentException(string.Format("Erlaubte Werte sind 0 bis 127. Wert={0}", aBit), "aBit"); ;
+                throw new ArgumentException(string.Format("Erlaubte Werte sind 0 bis 127. Wert={0}", aBit), "aBit");
                 
             Index = aIndex;
             Bit = aBit;

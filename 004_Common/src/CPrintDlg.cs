@@ -181,7 +181,6 @@ namespace Common
           // saved and differs from the ticket's.
           if (aSettings.PageMediaSizeName.HasValue 
             && !((printTicket.PageMediaSize != null) 
-            &&   (printTicket.PageMediaSize != null)
             &&   (aSettings.PageMediaSizeName == printTicket.PageMediaSize.PageMediaSizeName)))
           {
             printTicket.PageMediaSize = new PageMediaSize(aSettings.PageMediaSizeName.Value);

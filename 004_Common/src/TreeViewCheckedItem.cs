@@ -78,7 +78,7 @@ namespace Common
         }
         if (!Mixed)
         {
-          ParentItem.IsChecked = SelectedExists ? true : false;
+          ParentItem.IsChecked = SelectedExists;
         }
         ParentItem.HandleParentIsChecked();
       }
@@ -127,7 +127,7 @@ namespace Common
         }
         if (!Mixed)
         {
-          IsChecked = SelectedExists ? true : false;
+          IsChecked = SelectedExists;
         }
       }
       return IsChecked;
