@@ -360,16 +360,16 @@ namespace Upat5
 				if (aAllowLastDiff && SBoundaryPoints != null && aKI != null && aKI.SBoundaryPoints != null && SBoundaryPoints.Length + 1 == aKI.SBoundaryPoints.Length && aKI.SBoundaryPoints[0].X == aKI.SBoundaryPoints[aKI.SBoundaryPoints.Length - 1].X && aKI.SBoundaryPoints[0].Y == aKI.SBoundaryPoints[aKI.SBoundaryPoints.Length - 1].Y)
 				{
 					Int32 I;
-					Boolean b2 = false;
+					Boolean bPointDiffers = false;
 					for (I = 0 ; I < SBoundaryPoints.Length ; I++)
 					{
 						if (SBoundaryPoints[I].X != aKI.SBoundaryPoints[I].X || SBoundaryPoints[I].Y != aKI.SBoundaryPoints[I].Y)
 						{
-							b2 = true;
+							bPointDiffers = true;
 							break;
 						}
 					}
-					if (!b2)
+					if (!bPointDiffers)
 						b = true;
 				}
 				if (SBoundaryPoints == aKI.SBoundaryPoints || SBoundaryPoints.CompareArray(aKI.SBoundaryPoints))
@@ -2622,7 +2622,7 @@ namespace Upat5
 		{
 			string s = string.Empty;
 			Owner.ReadSetting(@"ProgDescriptions", ref s);
-			List<CInterfaceNetwork> l2 = new List<CInterfaceNetwork>();
+			List<CInterfaceNetwork> lNetworks = new List<CInterfaceNetwork>();
 			if (WlanClient != null)
 			{
 				switch (WlanMode)
@@ -2650,7 +2650,7 @@ namespace Upat5
 										if (ssid.ToString().StartsWith(s_symelia_WLAN_Pre))
 											if (string.IsNullOrEmpty(an.ProfileName))
 											{
-												l2.Add(new CInterfaceNetwork() { Interface = aIface, Network = an });
+												lNetworks.Add(new CInterfaceNetwork() { Interface = aIface, Network = an });
 											}
 									}
 								}
@@ -2663,7 +2663,7 @@ namespace Upat5
 						break;
 				}
 			}
-			return l2;
+			return lNetworks;
 		}
 
 		Common.WlanInterface GetXXXInterface(ENetClass aNetClass, Int32 aSubnetNumber)
@@ -3281,20 +3281,20 @@ namespace Upat5
 
 		public void WirelessHostedNetworkUWPConnected(string aIPPc, string aIPUpat5)
 		{
-			IPAddress ip2;
-			if (IPAddress.TryParse(aIPPc, out ip2))
+			IPAddress ip;
+			if (IPAddress.TryParse(aIPPc, out ip))
 			{
-				if (WirelessHostedNetworkUWPPC == null || !WirelessHostedNetworkUWPPC.GetAddressBytes().CompareArray(ip2.GetAddressBytes()))
+				if (WirelessHostedNetworkUWPPC == null || !WirelessHostedNetworkUWPPC.GetAddressBytes().CompareArray(ip.GetAddressBytes()))
 				{
-					WirelessHostedNetworkUWPPC = new IPAddress(ip2.GetAddressBytes());
+					WirelessHostedNetworkUWPPC = new IPAddress(ip.GetAddressBytes());
 				}
 			}
-			if (IPAddress.TryParse(aIPUpat5, out ip2))
+			if (IPAddress.TryParse(aIPUpat5, out ip))
 			{
-				long l1 = BitConverter.ToUInt32(ip2.GetAddressBytes(), 0);
-				if (!WirelessHostedNetworkUWPUpat5.ContainsKey(l1))
+				long lAddress = BitConverter.ToUInt32(ip.GetAddressBytes(), 0);
+				if (!WirelessHostedNetworkUWPUpat5.ContainsKey(lAddress))
 				{
-					WirelessHostedNetworkUWPUpat5.Add(l1, - 1);
+					WirelessHostedNetworkUWPUpat5.Add(lAddress, - 1);
 				}
 			}
 
@@ -3302,13 +3302,13 @@ namespace Upat5
 
 		public void WirelessHostedNetworkUWPDisconnected(string aIPUpat5)
 		{
-			IPAddress ip2;
-			if (IPAddress.TryParse(aIPUpat5, out ip2))
+			IPAddress ip;
+			if (IPAddress.TryParse(aIPUpat5, out ip))
 			{
-				long l1 = BitConverter.ToUInt32(ip2.GetAddressBytes(), 0);
-				if (WirelessHostedNetworkUWPUpat5.ContainsKey(l1))
+				long lAddress = BitConverter.ToUInt32(ip.GetAddressBytes(), 0);
+				if (WirelessHostedNetworkUWPUpat5.ContainsKey(lAddress))
 				{
-					WirelessHostedNetworkUWPUpat5.Remove(l1);
+					WirelessHostedNetworkUWPUpat5.Remove(lAddress);
 				}
 			}
 		}
